@@ -1,0 +1,12 @@
+using Microsoft.Xna.Framework;
+
+namespace Explodimals
+{
+    class PhysicsObject : GameObject
+    {
+        public PhysicsObject()
+        { 
+        
+        }
+    }
+}
