@@ -1155,9 +1155,9 @@ namespace Explodimals
                             {
                                 if (np[i].sharesTex == n - 1)
                                 {
-                                    o[i].alphaTex = o[p].alphaTex;
-                                    o[i].burnTex = o[p].burnTex;
-                                    o[i].grassTex = o[p].grassTex;
+                                    np[i].alphaTex = o[p].alphaTex;
+                                    np[i].burnTex = o[p].burnTex;
+                                    np[i].grassTex = o[p].grassTex;
 
                                     np[i].tLeft = o[p].tLeft;
                                     np[i].tRight = o[p].tRight;
@@ -1333,9 +1333,9 @@ namespace Explodimals
                                 {
                                     if (np[i].sharesTex == r - 1)
                                     {
-                                        o[i].alphaTex = o[p].alphaTex;
-                                        o[i].burnTex = o[p].burnTex;
-                                        o[i].grassTex = o[p].grassTex;
+                                        np[i].alphaTex = o[p].alphaTex;
+                                        np[i].burnTex = o[p].burnTex;
+                                        np[i].grassTex = o[p].grassTex;
 
                                         np[i].tLeft = o[p].tLeft;
                                         np[i].tRight = o[p].tRight;

@@ -1105,8 +1105,8 @@ namespace Explodimals
 
             int width = (int)(right - left) + (int)(grassSize * 2);
             int height = (int)(bottom - top) + (int)grassSize;
-            Texture2D tx = new Texture2D(FaceDesigner.gd, width, height, false, SurfaceFormat.Dxt5);
-            tx.SetData<byte>(b);
+            Texture2D tx = new Texture2D(FaceDesigner.gd, width, height, false, SurfaceFormat.Color);
+            tx.SetData(Array.ConvertAll(b, a => new Color(a, a, a, a)), 0, width * height);
             return tx;
         }
 
@@ -1797,7 +1797,7 @@ namespace Explodimals
                 offset.Y = (tBottom - tTop) / 2;
                 Vector2 position = pos - (offset + centroid);
                 body = BodyFactory.CreateCompoundPolygon(world, vs, 1f, ConvertUnits.ToSimUnits(position), BodyType.Dynamic);
-                body.BodyType = BodyType.Dynamic;
+                body.BodyType = BodyType.Static;
                 body.Restitution = material.elasticity;
                 body.Friction = 1 - material.friction;
             }

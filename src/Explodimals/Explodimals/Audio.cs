@@ -86,7 +86,7 @@ namespace Explodimals
                 musicVolume = m;
                 currentSong.Volume = m;
             }
-            if (s > 0)
+            if (s >= 0)
             {
                 soundVolume = s;
             }

@@ -726,7 +726,7 @@ namespace Explodimals
                                 NewMenu(3);
                                 input.start.pressed = 0;
 
-                                ObjectHandler.obj[2][0].vibrate.StopVib();
+                                ((Thing)ObjectHandler.obj[2][0]).vibrate.StopVib();
                             }
                             backUp = false;
                         }
