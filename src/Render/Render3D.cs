@@ -575,6 +575,10 @@ namespace Explodimals
                 }
 
             }
+            foreach (Texture2D t in new[] { tx0, txL, txR, txC }.Concat(tex.OfType<String3D>().Select(s => s.tx)))
+            {
+                if (t != null) t.Dispose();
+            }
             tex = new Tex3D[0];
         }
     }
