@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -44,10 +46,31 @@ namespace Explodimals.Tests
             o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).SetValue(o, value);
         }
 
-        // From the splash through the title to the main menu.
-        public static Game1 ToMenu()
+        static Game1 game;
+
+        // One game for the whole run (MonoGame's audio starts once a process): the first call
+        // starts it and goes through the splash and the title; later calls go back to the main
+        // menu as B on the level map does. Saves go to a folder of the run's own.
+        public static Game1 Menu()
         {
-            Game1 game = new Game1();
+            if (game == null)
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory("explodimals").FullName);
+                game = ToMenu(new Game1());
+            }
+            else
+            {
+                game.GetType().GetMethod("NewMenu", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(game, new object[] { 1 });
+                Set(game, "mode", 1);
+                Set(game, "running", false);
+                Frames(game, 2);
+            }
+            return game;
+        }
+
+        // From the splash (or the title) to the main menu.
+        public static Game1 ToMenu(Game1 game)
+        {
             Frames(game, 3);
             Press(game, Microsoft.Xna.Framework.Input.Keys.Enter);
             Frames(game, 3);
@@ -55,6 +78,37 @@ namespace Explodimals.Tests
             for (int i = 0; i < 200 && Get<int>(game, "mode") != 1; i++)
                 Frames(game, 1);
             return game;
+        }
+
+        public static ObjectHandler Objects(Game1 game)
+        {
+            return Get<ObjectHandler>(game, "objects");
+        }
+
+        // Play on the main menu; the face designer (when it opens) saves the face it shows.
+        public static ObjectHandler ToMap(Game1 game)
+        {
+            ObjectHandler objects = Objects(game);
+            Press(game, Microsoft.Xna.Framework.Input.Keys.Enter);
+            for (int i = 0; i < 200 && !(objects.iLoading == -1 && (objects.makingFace || objects.choosingLevel)); i++)
+                Frames(game, 1);
+            if (objects.makingFace)
+                Press(game, Microsoft.Xna.Framework.Input.Keys.A);
+            return objects;
+        }
+
+        // Rolls the map's ball onto level n, opens its loading card and starts it.
+        public static void ToLevel(Game1 game, int n)
+        {
+            ObjectHandler objects = Objects(game);
+            LevelSelectLevel level = Get<LevelSelectLevel[]>(objects, "levels")[n];
+            Set(objects, "levSelScreen", level.setting);
+            Get<Thing>(objects, "levSelThing").pos = level.pos;
+            Frames(game, 1);
+            Press(game, Microsoft.Xna.Framework.Input.Keys.A);
+            for (int i = 0; i < 20 && objects.iLoading != 99; i++)
+                Frames(game, 1);
+            Press(game, Microsoft.Xna.Framework.Input.Keys.A);
         }
     }
 }
