@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using FarseerPhysics;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -12,7 +15,7 @@ namespace Explodimals.Tests
     // Runs the game frame by frame and presses keys the way SDL reports them to MonoGame.
     static class Play
     {
-        static List<Keys> Keys
+        public static List<Keys> HeldKeys
         {
             get { return (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }
         }
@@ -25,9 +28,9 @@ namespace Explodimals.Tests
 
         public static void Hold(Game1 game, Keys key, int frames)
         {
-            Keys.Add(key);
+            HeldKeys.Add(key);
             Frames(game, frames);
-            Keys.Remove(key);
+            HeldKeys.Remove(key);
             Frames(game, 2);
         }
 
@@ -72,9 +75,9 @@ namespace Explodimals.Tests
         public static Game1 ToMenu(Game1 game)
         {
             Frames(game, 3);
-            Press(game, Microsoft.Xna.Framework.Input.Keys.Enter);
+            Press(game, Keys.Enter);
             Frames(game, 3);
-            Press(game, Microsoft.Xna.Framework.Input.Keys.Enter);
+            Press(game, Keys.Enter);
             for (int i = 0; i < 200 && Get<int>(game, "mode") != 1; i++)
                 Frames(game, 1);
             return game;
@@ -89,26 +92,45 @@ namespace Explodimals.Tests
         public static ObjectHandler ToMap(Game1 game)
         {
             ObjectHandler objects = Objects(game);
-            Press(game, Microsoft.Xna.Framework.Input.Keys.Enter);
+            Press(game, Keys.Enter);
             for (int i = 0; i < 200 && !(objects.iLoading == -1 && (objects.makingFace || objects.choosingLevel)); i++)
                 Frames(game, 1);
             if (objects.makingFace)
-                Press(game, Microsoft.Xna.Framework.Input.Keys.A);
+                Press(game, Keys.A);
             return objects;
         }
 
-        // Rolls the map's ball onto level n, opens its loading card and starts it.
+        // Unlocks level n, rolls the map's ball onto it, opens its loading card and starts it.
         public static void ToLevel(Game1 game, int n)
         {
             ObjectHandler objects = Objects(game);
             LevelSelectLevel level = Get<LevelSelectLevel[]>(objects, "levels")[n];
+            level.state = Math.Max(level.state, 1);
             Set(objects, "levSelScreen", level.setting);
             Get<Thing>(objects, "levSelThing").pos = level.pos;
             Frames(game, 1);
-            Press(game, Microsoft.Xna.Framework.Input.Keys.A);
+            Press(game, Keys.A);
             for (int i = 0; i < 20 && objects.iLoading != 99; i++)
                 Frames(game, 1);
-            Press(game, Microsoft.Xna.Framework.Input.Keys.A);
+            Press(game, Keys.A);
+        }
+
+        public static GameObject Player
+        {
+            get { return ObjectHandler.obj[2][0]; }
+        }
+
+        // Puts the player at a point of the level (display units), at rest.
+        public static void MovePlayer(Game1 game, Vector2 pos)
+        {
+            Player.body.Position = ConvertUnits.ToSimUnits(pos);
+            Player.body.LinearVelocity = Vector2.Zero;
+            Frames(game, 1);
+        }
+
+        public static bool InTerrain(Vector2 point)
+        {
+            return ObjectHandler.obj[0].Any(p => ((Polygon)p).Contains(point));
         }
     }
 }
