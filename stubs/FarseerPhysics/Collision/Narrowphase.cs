@@ -1,6 +1,7 @@
 // A small replacement written for Explodimals, standing in for the Farseer Physics Engine API
 // (not Farseer's code): the distance tests between a circle and the other shapes.
 
+using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 
@@ -28,7 +29,7 @@ namespace FarseerPhysics.Collision
             {
                 return false;
             }
-            float dist = (float)System.Math.Sqrt(distSq);
+            float dist = (float)Math.Sqrt(distSq);
             Vector2 n = dist > 1e-9f ? d / dist : new Vector2(0, 1);
             hit.Normal = n;
             hit.Separation = dist - ra - rb;
@@ -49,7 +50,7 @@ namespace FarseerPhysics.Collision
             {
                 return false;
             }
-            float dist = (float)System.Math.Sqrt(distSq);
+            float dist = (float)Math.Sqrt(distSq);
             hit.Normal = NormalTowards(c, a, q, t, dist, edgeNormal);
             hit.Point = q;
             hit.Separation = dist - r;
@@ -61,61 +62,71 @@ namespace FarseerPhysics.Collision
         internal static void CircleOutline(Vector2 c, float r, float skin, Vector2[] ea, Vector2[] eb, Vector2[] en, List<Hit> hits)
         {
             float reach = r + skin;
-            int nearest = -1;
-            float nearestSq = float.MaxValue;
-            Vector2 nearestPoint = Vector2.Zero;
-            float nearestT = 0;
             bool inside = false;
-            int firstHit = hits.Count;
             for (int i = 0; i < ea.Length; i++)
             {
                 Vector2 a = ea[i];
                 Vector2 b = eb[i];
-                if ((a.Y > c.Y) != (b.Y > c.Y))
+                if ((a.Y > c.Y) != (b.Y > c.Y) && c.X < a.X + (c.Y - a.Y) * (b.X - a.X) / (b.Y - a.Y))
                 {
-                    float x = a.X + (c.Y - a.Y) * (b.X - a.X) / (b.Y - a.Y);
-                    if (c.X < x)
-                    {
-                        inside = !inside;
-                    }
+                    inside = !inside;
+                }
+            }
+            int first = hits.Count;
+            int nearest = -1;
+            float nearestSq = float.MaxValue;
+            Vector2 nearestPoint = Vector2.Zero;
+            float nearestT = 0;
+            for (int i = 0; i < ea.Length; i++)
+            {
+                Vector2 a = ea[i];
+                Vector2 b = eb[i];
+                if (!inside && (c.X + reach < Math.Min(a.X, b.X) || c.X - reach > Math.Max(a.X, b.X)
+                    || c.Y + reach < Math.Min(a.Y, b.Y) || c.Y - reach > Math.Max(a.Y, b.Y)))
+                {
+                    continue;
                 }
                 float t;
                 Vector2 q = Closest(c, a, b, out t);
                 float distSq = (c - q).LengthSquared();
-                if (distSq < nearestSq)
+                if (inside)
                 {
-                    nearestSq = distSq;
-                    nearest = i;
-                    nearestPoint = q;
-                    nearestT = t;
+                    if (distSq < nearestSq)
+                    {
+                        nearestSq = distSq;
+                        nearest = i;
+                        nearestPoint = q;
+                        nearestT = t;
+                    }
+                    continue;
                 }
-                if (distSq <= reach * reach)
+                if (!(distSq <= reach * reach))
                 {
-                    bool repeated = false;
-                    for (int k = firstHit; k < hits.Count; k++)
+                    continue;
+                }
+                bool repeated = false;
+                for (int k = first; k < hits.Count; k++)
+                {
+                    if (hits[k].Point == q)
                     {
-                        if (hits[k].Point == q)
-                        {
-                            repeated = true;
-                            break;
-                        }
+                        repeated = true;
+                        break;
                     }
-                    if (!repeated)
-                    {
-                        float dist = (float)System.Math.Sqrt(distSq);
-                        Hit hit = new Hit();
-                        hit.Key = i;
-                        hit.Point = q;
-                        hit.Separation = dist - r;
-                        hit.Normal = NormalTowards(c, a, q, t, dist, en[i]);
-                        hits.Add(hit);
-                    }
+                }
+                if (!repeated)
+                {
+                    float dist = (float)Math.Sqrt(distSq);
+                    Hit hit = new Hit();
+                    hit.Key = i;
+                    hit.Point = q;
+                    hit.Separation = dist - r;
+                    hit.Normal = NormalTowards(c, a, q, t, dist, en[i]);
+                    hits.Add(hit);
                 }
             }
             if (inside && nearest >= 0)
             {
-                hits.RemoveRange(firstHit, hits.Count - firstHit);
-                float dist = (float)System.Math.Sqrt(nearestSq);
+                float dist = (float)Math.Sqrt(nearestSq);
                 Hit hit = new Hit();
                 hit.Key = nearest;
                 hit.Point = nearestPoint;

@@ -33,8 +33,13 @@ namespace FarseerPhysics.Dynamics
         internal float torque;
         private HashSet<Body> ignored;
 
-        // Position when contacts were last found in this sub-step.
+        // Position, and whether it was an awake moving body, when contacts were last found.
         internal Vector2 detectPosition;
+        internal bool detectActive;
+
+        // This sub-step's acceleration from gravity and force, and whether a contact is acting on the body.
+        internal Vector2 acceleration;
+        internal bool constrained;
 
         // World-space edges of a polygon or loop, rebuilt when the pose changes.
         internal Vector2[] edgeA;
@@ -51,7 +56,7 @@ namespace FarseerPhysics.Dynamics
             this.world = world;
             this.position = position;
             fixture = new Fixture(this, shape);
-            id = world.AddBody(this);
+            id = world != null ? world.AddBody(this) : -1;
             mass = density * shape.Area;
             if (shape.ShapeType == ShapeType.Circle && mass > 0)
             {

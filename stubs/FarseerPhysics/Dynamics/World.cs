@@ -2,13 +2,14 @@
 // (not Farseer's code): the physics world. Each Step is cut into sub-steps short enough that no
 // circle moves more than a fifth of its radius in one, so fast circles cannot pass through thin
 // terrain. Each sub-step: find contacts (begin events fire for new ones), apply gravity, forces
-// and torque, solve the contacts with impulses (restitution, friction at the contact point),
-// move the circles, then push apart what still overlaps.
+// and torque, solve the contacts with impulses (restitution, friction at the contact point;
+// impulses carried over between sub-steps), move the circles, then push apart what still overlaps.
 
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using FarseerPhysics.Collision;
+using FarseerPhysics.Collision.Shapes;
 using FarseerPhysics.Dynamics.Contacts;
 
 namespace FarseerPhysics.Dynamics
@@ -25,6 +26,9 @@ namespace FarseerPhysics.Dynamics
         private const float Correction = 0.3f;
         private const float MaxCorrection = 0.2f;
 
+        // Points separating faster than this are left to separate by themselves (m/s).
+        private const float SeparatingSpeed = 0.05f;
+
         // Approach speeds below this do not bounce (m/s).
         private const float BounceThreshold = 0.5f;
 
@@ -39,11 +43,11 @@ namespace FarseerPhysics.Dynamics
         private readonly Dictionary<(int, int, int), Contact> contactsByKey = new Dictionary<(int, int, int), Contact>();
         private readonly List<Contact> beginning = new List<Contact>();
         private readonly List<Narrowphase.Hit> hits = new List<Narrowphase.Hit>();
+        private Contact.ContactPoint[] pointScratch = new Contact.ContactPoint[4];
         private readonly List<Body> circles = new List<Body>();
         private readonly List<Body> outlines = new List<Body>();
         private readonly List<Body> movers = new List<Body>();
         private readonly List<Contact> solving = new List<Contact>();
-        private readonly HashSet<Body> active = new HashSet<Body>();
         private int nextId;
         private int stepCount;
         private int stamp;
@@ -71,7 +75,7 @@ namespace FarseerPhysics.Dynamics
                     remaining -= h;
                 }
             }
-            foreach (Body body in bodies.ToArray())
+            foreach (Body body in bodies)
             {
                 body.force = Vector2.Zero;
                 body.torque = 0;
@@ -141,11 +145,13 @@ namespace FarseerPhysics.Dynamics
             movers.Clear();
             foreach (Body body in bodies)
             {
+                body.constrained = false;
                 if (body.IsMover && body.awake)
                 {
                     movers.Add(body);
                 }
             }
+
             foreach (Body body in movers)
             {
                 Vector2 acceleration = body.force * body.invMass;
@@ -153,7 +159,15 @@ namespace FarseerPhysics.Dynamics
                 {
                     acceleration += gravity;
                 }
-                body.linearVelocity += acceleration * h;
+                body.acceleration = acceleration;
+            }
+
+            // Bounces are sized from the approach speed before this sub-step's gravity, so they add no energy.
+            PrepareContacts(h);
+
+            foreach (Body body in movers)
+            {
+                body.linearVelocity += body.acceleration * h;
                 body.angularVelocity += body.torque * body.invInertia * h;
             }
 
@@ -163,7 +177,13 @@ namespace FarseerPhysics.Dynamics
             {
                 if (!body.disposed)
                 {
-                    body.InternalPosition += body.linearVelocity * h;
+                    // A body in free flight follows its exact parabola, whatever the sub-step lengths.
+                    Vector2 velocity = body.linearVelocity;
+                    if (!body.constrained)
+                    {
+                        velocity -= body.acceleration * (h / 2);
+                    }
+                    body.InternalPosition += velocity * h;
                     body.InternalRotation += body.angularVelocity * h;
                 }
             }
@@ -176,17 +196,13 @@ namespace FarseerPhysics.Dynamics
             stamp++;
             circles.Clear();
             outlines.Clear();
-            active.Clear();
             foreach (Body body in bodies)
             {
                 body.detectPosition = body.InternalPosition;
+                body.detectActive = body.IsMover && body.awake;
                 if (body.IsCircle)
                 {
                     circles.Add(body);
-                    if (body.IsMover && body.awake)
-                    {
-                        active.Add(body);
-                    }
                 }
                 else
                 {
@@ -208,7 +224,7 @@ namespace FarseerPhysics.Dynamics
                     {
                         break;
                     }
-                    if (!active.Contains(p) && !active.Contains(q))
+                    if (!p.detectActive && !q.detectActive)
                     {
                         continue;
                     }
@@ -231,7 +247,7 @@ namespace FarseerPhysics.Dynamics
             // Awake circles against terrain and borders; these are always fixture A.
             foreach (Body circle in circles)
             {
-                if (!active.Contains(circle))
+                if (!circle.detectActive)
                 {
                     continue;
                 }
@@ -248,7 +264,7 @@ namespace FarseerPhysics.Dynamics
                     {
                         continue;
                     }
-                    if (outline.fixture.Shape.ShapeType == Collision.Shapes.ShapeType.Loop)
+                    if (outline.fixture.Shape.ShapeType == ShapeType.Loop)
                     {
                         for (int i = 0; i < outline.edgeA.Length; i++)
                         {
@@ -278,7 +294,7 @@ namespace FarseerPhysics.Dynamics
                 {
                     continue;
                 }
-                bool checkedPair = active.Contains(contact.bodyA) || active.Contains(contact.bodyB);
+                bool checkedPair = contact.bodyA.detectActive || contact.bodyB.detectActive;
                 bool canMove = contact.bodyA.IsMover || contact.bodyB.IsMover;
                 if (checkedPair || !canMove)
                 {
@@ -292,16 +308,21 @@ namespace FarseerPhysics.Dynamics
             {
                 if (contact.seenStamp == stamp)
                 {
-                    if (active.Contains(contact.bodyA) && contact.bodyB.IsMover)
+                    if (IsMoving(contact.bodyA) && contact.bodyB.IsMover)
                     {
                         contact.bodyB.awake = true;
                     }
-                    if (active.Contains(contact.bodyB) && contact.bodyA.IsMover)
+                    if (IsMoving(contact.bodyB) && contact.bodyA.IsMover)
                     {
                         contact.bodyA.awake = true;
                     }
                 }
             }
+        }
+
+        private bool IsMoving(Body body)
+        {
+            return body.detectActive && (body.linearVelocity.LengthSquared() > 1e-4f || Math.Abs(body.angularVelocity) > 1e-2f);
         }
 
         // Brings the contact of this pair up to date with the hits just found.
@@ -334,9 +355,10 @@ namespace FarseerPhysics.Dynamics
             }
             contact.seenStamp = stamp;
 
+            // Points keep their impulses (for the next sub-step's warm start) by feature key.
             Contact.ContactPoint[] old = contact.points;
             int oldCount = contact.pointCount;
-            Contact.ContactPoint[] points = new Contact.ContactPoint[hits.Count];
+            Contact.ContactPoint[] points = pointScratch.Length >= hits.Count ? pointScratch : new Contact.ContactPoint[hits.Count];
             for (int i = 0; i < hits.Count; i++)
             {
                 Narrowphase.Hit hit = hits[i];
@@ -360,8 +382,25 @@ namespace FarseerPhysics.Dynamics
                 point.Separation = hit.Separation;
                 points[i] = point;
             }
-            contact.points = points;
-            contact.pointCount = points.Length;
+            if (old.Length < hits.Count)
+            {
+                old = new Contact.ContactPoint[hits.Count];
+            }
+            for (int i = 0; i < hits.Count; i++)
+            {
+                old[i] = points[i];
+                points[i] = null;
+            }
+            for (int i = hits.Count; i < old.Length; i++)
+            {
+                old[i] = null;
+            }
+            if (points != pointScratch)
+            {
+                pointScratch = points;
+            }
+            contact.points = old;
+            contact.pointCount = hits.Count;
         }
 
         private void FireBeginEvents()
@@ -372,6 +411,10 @@ namespace FarseerPhysics.Dynamics
                 {
                     beginning.Add(contact);
                 }
+            }
+            if (beginning.Count == 0)
+            {
+                return;
             }
             Contact[] pending = beginning.ToArray();
             beginning.Clear();
@@ -421,7 +464,7 @@ namespace FarseerPhysics.Dynamics
             return accepted;
         }
 
-        private void SolveVelocities(float h)
+        private void PrepareContacts(float h)
         {
             solving.Clear();
             foreach (Contact contact in contacts)
@@ -442,6 +485,8 @@ namespace FarseerPhysics.Dynamics
                 float invInertiaB = b.SolverInvInertia;
                 float restitution = Math.Max(a.Restitution, b.Restitution);
                 solving.Add(contact);
+                a.constrained = true;
+                b.constrained = true;
                 for (int i = 0; i < contact.pointCount; i++)
                 {
                     Contact.ContactPoint p = contact.points[i];
@@ -458,10 +503,13 @@ namespace FarseerPhysics.Dynamics
                     k = invMassA + invMassB + invInertiaA * rtA * rtA + invInertiaB * rtB * rtB;
                     p.TangentMass = k > 0 ? 1f / k : 0;
 
+                    // Bounce only on arrival: a point that was already pushing last sub-step is resting.
                     float vn = Vector2.Dot(RelativeVelocity(a, b, p), n);
-                    if (vn < -BounceThreshold && (p.Separation <= 0 || p.Separation + vn * h < 0))
+                    if (vn < -BounceThreshold && p.NormalImpulse == 0 && (p.Separation <= 0 || p.Separation + vn * h < 0))
                     {
-                        p.TargetVelocity = -restitution * vn;
+                        // Reflected, then slowed by what pulls them together for the rest of the sub-step.
+                        Vector2 pull = (invMassB > 0 ? b.acceleration : Vector2.Zero) - (invMassA > 0 ? a.acceleration : Vector2.Zero);
+                        p.TargetVelocity = Math.Max(0, -restitution * vn + Vector2.Dot(pull, n) * h);
                     }
                     else if (p.Separation > 0)
                     {
@@ -471,9 +519,21 @@ namespace FarseerPhysics.Dynamics
                     {
                         p.TargetVelocity = 0;
                     }
+                }
+            }
+        }
 
-                    // Start from last sub-step's impulses.
-                    Apply(a, b, p, n * p.NormalImpulse + t * p.TangentImpulse);
+        private void SolveVelocities(float h)
+        {
+            // Start from last sub-step's impulses.
+            foreach (Contact contact in solving)
+            {
+                for (int i = 0; i < contact.pointCount; i++)
+                {
+                    Contact.ContactPoint p = contact.points[i];
+                    Vector2 n = p.Normal;
+                    Vector2 t = new Vector2(-n.Y, n.X);
+                    Apply(contact.bodyA, contact.bodyB, p, n * p.NormalImpulse + t * p.TangentImpulse);
                 }
             }
 
@@ -562,6 +622,11 @@ namespace FarseerPhysics.Dynamics
                     for (int i = 0; i < contact.pointCount; i++)
                     {
                         Contact.ContactPoint p = contact.points[i];
+                        if (Vector2.Dot(RelativeVelocity(a, b, p), p.Normal) > SeparatingSpeed)
+                        {
+                            // Already moving apart (a bounce): pushing it out as well would add energy.
+                            continue;
+                        }
                         Vector2 movedA = a.InternalPosition - a.detectPosition;
                         Vector2 movedB = b.InternalPosition - b.detectPosition;
                         float separation = p.Separation + Vector2.Dot(movedB - movedA, p.Normal);

@@ -201,7 +201,7 @@ namespace FarseerPhysics.Common.Decomposition
                             continue;
                         }
                         List<int> joined = Join(piece, e, pieces[q], b, a);
-                        if (joined != null && IsConvex(points, joined))
+                        if (joined != null && IsConvexAt(points, joined, 0) && IsConvexAt(points, joined, piece.Count - 1))
                         {
                             owner.Remove((a, b));
                             owner.Remove((b, a));
@@ -253,17 +253,11 @@ namespace FarseerPhysics.Common.Decomposition
             return joined;
         }
 
-        private static bool IsConvex(List<Vector2> points, List<int> piece)
+        // Only the two corners where the pieces meet can have become reflex.
+        private static bool IsConvexAt(List<Vector2> points, List<int> piece, int i)
         {
             int n = piece.Count;
-            for (int i = 0; i < n; i++)
-            {
-                if (Cross(points[piece[(i + n - 1) % n]], points[piece[i]], points[piece[(i + 1) % n]]) < 0)
-                {
-                    return false;
-                }
-            }
-            return true;
+            return Cross(points[piece[(i + n - 1) % n]], points[piece[i]], points[piece[(i + 1) % n]]) >= 0;
         }
     }
 }

@@ -13,6 +13,10 @@ namespace FarseerPhysics.Dynamics.Contacts
         internal ContactEdge prev;
         internal ContactEdge next;
 
+        internal ContactEdge()
+        {
+        }
+
         public Contact Contact
         {
             get { return contact; }
