@@ -73,7 +73,7 @@ namespace Explodimals.Tests
             Assert.Equal(3, levels[0].state);
         }
 
-        static void EatCake(Game1 game)
+        internal static void EatCake(Game1 game)
         {
             Play.Frames(game, 5);
             Assert.Equal(0, Play.Objects(game).won);

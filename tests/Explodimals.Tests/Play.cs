@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using FarseerPhysics;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -75,12 +76,42 @@ namespace Explodimals.Tests
         public static Game1 ToMenu(Game1 game)
         {
             Frames(game, 3);
-            Press(game, Keys.Enter);
-            Frames(game, 3);
+            if (Get<int>(game, "mode") < 0)
+            {
+                Press(game, Keys.Enter);
+                Frames(game, 3);
+            }
             Press(game, Keys.Enter);
             for (int i = 0; i < 200 && Get<int>(game, "mode") != 1; i++)
                 Frames(game, 1);
             return game;
+        }
+
+        // The full game, as a paid player has it: only a test sets the trial off, and sets it back.
+        public static void FullGame(Action<Game1> test)
+        {
+            Guide.IsTrialMode = false;
+            try
+            {
+                Game1 game = Menu();
+                Game1.device = null;
+                Title(game);
+                test(game);
+            }
+            finally
+            {
+                Guide.IsTrialMode = true;
+            }
+        }
+
+        // B on the main menu goes back to the title; Start there picks the storage device and
+        // loads the options, as at the next start of the game.
+        public static void Title(Game1 game)
+        {
+            Press(game, Keys.B);
+            Assert.Equal(0, Get<int>(game, "mode"));
+            ToMenu(game);
+            Assert.Equal(1, Get<int>(game, "mode"));
         }
 
         public static ObjectHandler Objects(Game1 game)
