@@ -1,4 +1,5 @@
 using System.Linq;
+using FarseerPhysics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -124,25 +125,32 @@ namespace Explodimals.Tests
                 foreach (LevelSelectLevel l in levels)
                     l.state = 2;
                 LevelSelectLevel.SaveStatus(levels);
+                try
+                {
+                    Play.Menu();
+                    Play.ToMap(game);
+                    Assert.Equal(4, objects.levSelScreen);
+                    Play.Get<Thing>(objects, "levSelThing").pos = new Vector2(1200, 360);
+                    Play.Hold(game, Keys.Right, 5);
+                    Assert.False(objects.choosingLevel);
 
-                Play.Menu();
-                Play.ToMap(game);
-                Assert.Equal(4, objects.levSelScreen);
-                Play.Get<Thing>(objects, "levSelThing").pos = new Vector2(1200, 360);
-                Play.Hold(game, Keys.Right, 5);
-                Assert.False(objects.choosingLevel);
-
-                Assert.True(ObjectHandler.obj[2].Length > 40);
-                Play.Frames(game, 5);
-                Play.MovePlayer(game, ObjectHandler.obj[2][1].pos - new Vector2(0, 150));
-                for (int i = 0; i < 100 && !objects.choosingLevel; i++)
-                    Play.Frames(game, 1);
-                Assert.True(objects.choosingLevel);
-
-                foreach (LevelSelectLevel l in levels)
-                    l.state = 0;
-                levels[0].state = 1;
-                LevelSelectLevel.SaveStatus(levels);
+                    Assert.True(ObjectHandler.obj[2].Length > 40);
+                    Play.Frames(game, 5);
+                    // The player touches the big ball where it is in this frame, however long a frame is.
+                    GameObject ball = ObjectHandler.obj[2][1];
+                    Play.Player.pos = ball.pos - new Vector2(0, (ball.size + Play.Player.size) / 2 - 4);
+                    Play.Player.body.Position = ConvertUnits.ToSimUnits(Play.Player.pos);
+                    for (int i = 0; i < 100 && !objects.choosingLevel; i++)
+                        Play.Frames(game, 1);
+                    Assert.True(objects.choosingLevel);
+                }
+                finally
+                {
+                    foreach (LevelSelectLevel l in levels)
+                        l.state = 0;
+                    levels[0].state = 1;
+                    LevelSelectLevel.SaveStatus(levels);
+                }
             });
         }
     }

@@ -34,6 +34,7 @@ namespace Explodimals.Tests
 
             ThrowDownFrom(game, new Vector2(560, 380));
             Assert.True(Play.InTerrain(new Vector2(560, 570)));
+            Assert.False(Play.InTerrain(new Vector2(560, 620)));
 
             ThrowDownFrom(game, new Vector2(900, 440));
             Assert.False(Play.InTerrain(new Vector2(900, 620)));
