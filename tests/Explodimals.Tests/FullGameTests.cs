@@ -1,5 +1,4 @@
 using System.Linq;
-using FarseerPhysics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -138,8 +137,7 @@ namespace Explodimals.Tests
                     Play.Frames(game, 5);
                     // The player touches the big ball where it is in this frame, however long a frame is.
                     GameObject ball = ObjectHandler.obj[2][1];
-                    Play.Player.pos = ball.pos - new Vector2(0, (ball.size + Play.Player.size) / 2 - 4);
-                    Play.Player.body.Position = ConvertUnits.ToSimUnits(Play.Player.pos);
+                    Play.MovePlayer(game, ball.pos - new Vector2(0, (ball.size + Play.Player.size) / 2 - 4));
                     for (int i = 0; i < 100 && !objects.choosingLevel; i++)
                         Play.Frames(game, 1);
                     Assert.True(objects.choosingLevel);

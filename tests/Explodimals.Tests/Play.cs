@@ -151,9 +151,11 @@ namespace Explodimals.Tests
             get { return ObjectHandler.obj[2][0]; }
         }
 
-        // Puts the player at a point of the level (display units), at rest.
+        // Puts the player at a point of the level (display units), at rest, where the game's
+        // checks of the next frame see it too.
         public static void MovePlayer(Game1 game, Vector2 pos)
         {
+            Player.pos = pos;
             Player.body.Position = ConvertUnits.ToSimUnits(pos);
             Player.body.LinearVelocity = Vector2.Zero;
             Frames(game, 1);
