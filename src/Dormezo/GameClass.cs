@@ -29,9 +29,9 @@ namespace Explodimals
 
             FileStuff f = new FileStuff("Options");
             f.WriteLine(r3dType.ToString());
-            f.WriteLine(seperation.ToString());
-            f.WriteLine(soundVol.ToString());
-            f.WriteLine(musVol.ToString());
+            f.WriteLine(seperation.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            f.WriteLine(soundVol.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            f.WriteLine(musVol.ToString(System.Globalization.CultureInfo.InvariantCulture));
             f.Close();
         }
 

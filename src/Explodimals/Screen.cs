@@ -104,7 +104,7 @@ namespace Explodimals
                 if (ind >= things.Length)
                     ind -= things.Length;
 
-                things[j].rot = Game1.rnd.Next(0, 63) / 10;
+                things[j].rot = Game1.rnd.Next(0, 63) / 10f;
                 things[j].depth = Game1.rnd.Next(-40, 0);
                 things[j].size = Game1.rnd.Next((int)(size * 0.7f), (int)(size * 1.5f));
 

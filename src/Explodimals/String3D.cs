@@ -78,6 +78,7 @@ namespace Explodimals
             sb.Begin();
             sb.DrawString(font, text, Vector2.Zero, Color.LightGray, 0, Vector2.Zero, 1, SpriteEffects.None, 1);
             sb.End();
+            sb.Dispose();
 
             gd.SetRenderTarget(null);
 

@@ -49,8 +49,10 @@ namespace Explodimals
 
 			
 			s.End();
+			s.Dispose();
 
 			gd.SetRenderTarget(null);
+			if (current != null) current.Dispose();
 			current = rt;
 
 			rt = new RenderTarget2D(gd, Game1.scrW, Game1.scrH);
@@ -68,6 +70,7 @@ namespace Explodimals
 
 			
 			s.End();
+			s.Dispose();
 
 			gd.SetRenderTarget(null);
 
@@ -88,8 +91,10 @@ namespace Explodimals
 		s.Draw(refl, Vector2.Zero, Color.White);
 
 			s.End();
+			s.Dispose();
 
 			gd.SetRenderTarget(null);
+			burn.Dispose();
 
 
 

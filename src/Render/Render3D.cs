@@ -210,6 +210,10 @@ namespace Explodimals
             int k = 0;
             for (int i = 0; i < tex.Length; i++)
             {
+                if (tex[i].depth > d)
+                {
+                    break;
+                }
                 k++;
                 buffer[i] = tex[i];
             }
@@ -319,6 +323,10 @@ namespace Explodimals
         public void Draw(SpriteBatch sb, GraphicsDevice gd, Vector2 scr)
         {
             upscale = new Vector2((float)Game1.scrW2 / Game1.scrW, (float)Game1.scrH2 / Game1.scrH);
+            foreach (Texture2D t in new[] { tx0, txL, txR, txC })
+            {
+                if (t != null) t.Dispose();
+            }
 
             scr.X = (int)(scr.X + .5f);
             scr.Y = (int)(scr.Y + .5f);
@@ -575,7 +583,7 @@ namespace Explodimals
                 }
 
             }
-            foreach (Texture2D t in new[] { tx0, txL, txR, txC }.Concat(tex.OfType<String3D>().Select(s => s.tx)))
+            foreach (Texture2D t in tex.OfType<String3D>().Select(s => s.tx))
             {
                 if (t != null) t.Dispose();
             }

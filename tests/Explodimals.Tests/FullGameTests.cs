@@ -1,5 +1,7 @@
+using System.Globalization;
 using System.Linq;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -11,8 +13,24 @@ namespace Explodimals.Tests
         [Fact]
         public void OptionsSavedByTheMenusAreReadAtTheNextStart()
         {
+            // a culture that writes 0.4 as "0,4"
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                OptionsSavedAndReadAgain();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        static void OptionsSavedAndReadAgain()
+        {
             Play.FullGame(game =>
             {
+                float music = Game1.audio.musicVolume;
                 Assert.Equal(new[] { "Play", "3D Options", "Audio Options", "Quit" }, game.menu.items);
                 Play.Press(game, Keys.Down);
                 Play.Press(game, Keys.A);
@@ -31,10 +49,39 @@ namespace Explodimals.Tests
                 Game1.r3d.mode = 0;
                 Game1.audio.VolumeChange(0.4f, 0.7f);
                 Game1.device = null;
+                Assert.Equal("", new FileStuff("Options").ReadLine());
                 Play.Title(game);
                 Assert.Equal(2, Game1.r3d.mode);
                 Assert.Equal(0, Game1.audio.soundVolume);
+                Assert.Equal(music, Game1.audio.musicVolume);
 
+                // the separation set in a level's pause menu: B cancels it, A saves it
+                float separation = Game1.r3d.separation;
+                Play.ToMap(game);
+                Play.ToLevel(game, 0);
+                Play.Press(game, Keys.Enter);
+                Play.Press(game, Keys.Down);
+                Play.Press(game, Keys.A);
+                for (int i = Game1.r3d.mode; i < 4; i++)
+                    Play.Press(game, Keys.Down);
+                Play.Hold(game, Keys.Right, 30);
+                Play.Press(game, Keys.B);
+                Assert.Equal(separation, Game1.r3d.separation);
+                Play.Press(game, Keys.Down);
+                Play.Press(game, Keys.A);
+                for (int i = Game1.r3d.mode; i < 4; i++)
+                    Play.Press(game, Keys.Down);
+                Play.Hold(game, Keys.Right, 30);
+                Play.Press(game, Keys.A);
+                float moved = Game1.r3d.separation;
+                Assert.NotEqual(separation, moved);
+                Game1.r3d.separation = separation;
+                Play.Menu();
+                Game1.device = null;
+                Play.Title(game);
+                Assert.Equal(moved, Game1.r3d.separation);
+
+                Game1.r3d.separation = 1;
                 Game1.r3d.mode = 0;
                 Game1.audio.VolumeChange(0.4f, 0.7f);
                 new Options().Save(Game1.r3d, Game1.audio);
@@ -133,6 +180,15 @@ namespace Explodimals.Tests
                     Play.Hold(game, Keys.Right, 5);
                     Assert.False(objects.choosingLevel);
 
+                    Assert.True(ObjectHandler.obj[2].Length > 40);
+                    // Retry in the pause menu loads the credits again and frees the last load's textures
+                    Texture2D bomb = ObjectHandler.bomb;
+                    Play.Press(game, Keys.Enter);
+                    for (int i = 0; i < 3; i++)
+                        Play.Press(game, Keys.Down);
+                    Play.Press(game, Keys.A);
+                    Play.Press(game, Keys.A);
+                    Assert.True(bomb.IsDisposed);
                     Assert.True(ObjectHandler.obj[2].Length > 40);
                     Play.Frames(game, 5);
                     // The player touches the big ball where it is in this frame, however long a frame is.

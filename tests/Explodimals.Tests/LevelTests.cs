@@ -1,3 +1,6 @@
+using System;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -20,6 +23,31 @@ namespace Explodimals.Tests
                 Assert.True(level.polys.Length > 0);
                 Assert.All(level.winThings, i => Assert.Equal(-1, level.things[i].animal));
                 Assert.Contains(level.things.Skip(1), t => t.animal >= 0);
+            }
+        }
+
+        [Fact]
+        public void ASavedLevelLoadsAgainWithItsTargetsAndThings()
+        {
+            Game1 game = Play.Menu();
+            string folder = Directory.GetCurrentDirectory();
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            try
+            {
+                Level level = new Level(1, game.GraphicsDevice, false);
+                level.things[1].size += 0.5f;
+                level.ToFile(100);
+                Level again = new Level(100, game.GraphicsDevice, false);
+                Assert.Equal(level.targetTime, again.targetTime);
+                Assert.Equal(level.things.Select(t => t.size), again.things.Select(t => t.size));
+            }
+            finally
+            {
+                File.Delete("level100");
+                Directory.SetCurrentDirectory(folder);
+                CultureInfo.CurrentCulture = culture;
             }
         }
 

@@ -156,6 +156,7 @@ namespace Explodimals
             sb.Begin();
             sb.Draw(t, new Vector2(val / 2, val / 2) + pos, null, Color.White, 0, new Vector2(val / 2, val / 2), 1, SpriteEffects.None, 1);
             sb.End();
+            sb.Dispose();
             gd.SetRenderTarget(null);
             Texture2D f = rt;
             return f;
@@ -185,6 +186,7 @@ namespace Explodimals
                 sb.Draw(FaceDesigner.ears[ears].tex, new Vector2(val / 2, val / 2) + earsPos, null, col, 0,
                      new Vector2(val / 2, val / 2), 1, SpriteEffects.None, 1);
                 sb.End();
+                sb.Dispose();
                 gd.SetRenderTarget(null);
                 Texture2D f = rt;
                 //bigface
@@ -202,6 +204,7 @@ namespace Explodimals
                 sb.Draw(FaceDesigner.hats[hat].tex, new Vector2(val / 2, val / 2) + hatPos, null, Color.White, 0, new Vector2(val / 2, val / 2), 1, SpriteEffects.None, 1);
                 sb.Draw(FaceDesigner.extras[extra].tex, new Vector2(val / 2, val / 2) + extraPos, null, Color.White, 0, new Vector2(val / 2, val / 2), 1, SpriteEffects.None, 1);
                 sb.End();
+                sb.Dispose();
                 gd.SetRenderTarget(null);
                 bigface = rt2;
                 return f;

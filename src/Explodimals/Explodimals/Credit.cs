@@ -69,6 +69,7 @@ namespace Explodimals
             cc.A = (byte)255;
             sb.DrawString(Game1.font1, ch.ToString(), new Vector2(s / 2, s / 2), cc, 0, fontSize / 2, s / (Math.Max(fontSize.X, fontSize.Y)), SpriteEffects.None, 1);
             sb.End();
+            sb.Dispose();
             gd.SetRenderTarget(null);
             Texture2D txx = rt;
             return txx;

@@ -948,7 +948,15 @@ namespace Explodimals
                         r3d.mode = menu.selected;
                     }
                 }
-                r3d.separation = menu.sliders[4].GetValue();
+                if (b == true)
+                {
+                    r3d.separation = menu.sliders[4].GetValue();
+                    opt.Save(r3d, audio);
+                }
+                else
+                {
+                    r3d.separation = opt.seperation;
+                }
 
                 NewMenu(3);
             }
@@ -1045,6 +1053,7 @@ namespace Explodimals
             GraphicsDevice.SetRenderTarget(null);
             GraphicsDevice.Clear(Color.Black);
 
+            spriteBatch2.Dispose();
             spriteBatch2 = new SpriteBatch(this.GraphicsDevice);
 
             if (r3d.mode < 2)

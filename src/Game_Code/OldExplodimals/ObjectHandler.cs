@@ -241,6 +241,7 @@ namespace Explodimals
         public void LoadInGameAssets(int s)
         {
 
+            levContent.Dispose();
             levContent = new Microsoft.Xna.Framework.Content.ContentManager(levSelContent.ServiceProvider, levSelContent.RootDirectory);
             levSelContent.Dispose();
 
@@ -1835,6 +1836,7 @@ namespace Explodimals
 
                             o.body.Dispose();
                             obj = RemoveObject(obj, o);
+                            k--;
                         }
                         if (j == 2)
                         {

@@ -85,7 +85,7 @@ namespace Explodimals
                 bgScale2.Y = 5;
             }
             else if (this.bgScale2.Y < this.bgScale.Y)
-                bgScale2.Y += bgScale.X / 5.0f;
+                bgScale2.Y += bgScale.Y / 5.0f;
             else
                 r.addString(f, text, 10, pos, scale, Game1.TextCol);
         }

@@ -44,6 +44,8 @@ namespace Explodimals
             }
 
             LineIndex++;
+            if (LineIndex > lines.Length)
+                return "";
             return lines[LineIndex - 1];
         }
 

@@ -69,7 +69,7 @@ namespace Explodimals
 
         public static string Vector2ToString(Vector2 v)
         {
-            return (v.X.ToString() + "," + v.Y.ToString());
+            return (v.X.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + v.Y.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
 
         public static LevelInfo GetInfo(int l)
@@ -94,7 +94,7 @@ namespace Explodimals
                 }
 
                 s = sr.ReadLine();
-                string[] strings = s.Split(',');
+                string[] strings = s.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 info.cakes = strings.Length;
 
                 s = sr.ReadLine();
@@ -218,7 +218,7 @@ namespace Explodimals
                 s += ("," + winThings[j].ToString());
             sw.WriteLine(s);
 
-            s = targetTime.ToString() + "," + targetBombs.ToString();
+            s = ((int)Math.Round(targetTime / 1.5f)).ToString() + "," + targetBombs.ToString();
             sw.WriteLine(s);
 
             foreach (Polygon p in polys)

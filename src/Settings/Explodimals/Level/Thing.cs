@@ -441,7 +441,7 @@ namespace Explodimals
                         float pan = ((pos.X - ObjectHandler.scroll.X) / Game1.scrW - 0.5f) * 2;
                         if (!isPlayer)
                         {
-                            if (face.mouthType == 0 || face.mouth == 1)
+                            if (face.mouthType == 0 || face.mouthType == 1)
                             {
                                 if (face.mouthType == 0)
                                 {
@@ -550,7 +550,7 @@ namespace Explodimals
                                     if (!o[2][j].pos.Equals(pos))
                                     {
                                         Vector2 s = pos - o[2][j].pos;
-                                        if (s.Length() < check.Length())
+                                        if (s.Length() < check.Length() && !o[2][j].ignore)
                                         {
                                             Vector2 d = aim.Distance(o[2][j].pos);
                                             if (d.Length() < o[2][j].size / 2)
@@ -687,7 +687,7 @@ namespace Explodimals
                 info += animal.ToString() + ",";
             }
             info += Level.Vector2ToString(pos) + ",";
-            info += size.ToString();
+            info += size.ToString(CultureInfo.InvariantCulture);
             if(AI)
             {
                 info += ",1";
