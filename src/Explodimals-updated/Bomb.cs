@@ -345,9 +345,7 @@ namespace Explodimals
             
 
             ap.explosionRadius = explosionRadius;
-            ap.pos = pos;
             ap.toosmall = false;
-            ap.rect = new Rectangle((int)(pos.X - explosionRadius), (int)(pos.Y - explosionRadius), (int)explosionRadius * 2, (int)explosionRadius * 2);
 
             bool onLine = true;
             while (onLine)
@@ -374,6 +372,8 @@ namespace Explodimals
                 }
 
             }
+            ap.pos = pos;
+            ap.rect = new Rectangle((int)(pos.X - explosionRadius), (int)(pos.Y - explosionRadius), (int)explosionRadius * 2, (int)explosionRadius * 2);
 
             ap.intersects = new Vector3[0];
 
@@ -1153,7 +1153,7 @@ namespace Explodimals
                         {
                             if (np[i] != null)
                             {
-                                if (np[i].sharesTex == n - 1)
+                                if (np[i].sharesTex == p)
                                 {
                                     np[i].alphaTex = o[p].alphaTex;
                                     np[i].burnTex = o[p].burnTex;
@@ -1331,7 +1331,7 @@ namespace Explodimals
                             {
                                 if (np[i] != null)
                                 {
-                                    if (np[i].sharesTex == r - 1)
+                                    if (np[i].sharesTex == p)
                                     {
                                         np[i].alphaTex = o[p].alphaTex;
                                         np[i].burnTex = o[p].burnTex;

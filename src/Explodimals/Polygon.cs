@@ -759,7 +759,7 @@ namespace Explodimals
                     {
                         j = 0;
                     }
-                    l[j].StartAt(l[i].start);
+                    l[j] = l[j].StartAt(l[i].start);
                 }
                 else
                 {
@@ -781,7 +781,7 @@ namespace Explodimals
                                 Vector2 colPoint = (l[j].start + l[i].end) / 2;
                                 l[j] = l[j].StartAt(colPoint);
                                 l[i] = l[i].StopAt(colPoint);
-                                newLines[linesCounter - 1] = l[linesCounter - 1].StopAt(colPoint);
+                                newLines[linesCounter - 1] = l[i].StopAt(colPoint);
                                 if (j == 0)
                                 {
                                     newLines[0] = newLines[0].StartAt(colPoint);
@@ -792,7 +792,7 @@ namespace Explodimals
                                 Vector2 colPoint = (l[j].start + l[i].end) / 2;
                                 l[j] = l[j].StartAt(colPoint);
                                 l[i] = l[i].StopAt(colPoint);
-                                newLines[linesCounter - 1] = l[linesCounter - 1].StopAt(colPoint);
+                                newLines[linesCounter - 1] = l[i].StopAt(colPoint);
                                 if (j == 0)
                                 {
                                     newLines[0] = newLines[0].StartAt(colPoint);
@@ -809,12 +809,13 @@ namespace Explodimals
                             else
                             {
                                 l[i] = l[i].StopAt(l[j].start);
-                                newLines[linesCounter - 1] = l[linesCounter - 1].StopAt(l[j].start);
+                                newLines[linesCounter - 1] = l[i].StopAt(l[j].start);
                             }
                         }
                         else
                         {
                             newLines[linesCounter] = new StraightLine(l[i].end, l[j].start);
+                            linesCounter++;
                         }
                     }
                 }
@@ -985,12 +986,17 @@ namespace Explodimals
             }
 
             sb2.End();
+            sb2.Dispose();
             gd.SetRenderTarget(null);
 
             if (hasGrass)
             {
                 ObjectHandler.pixels += input.Width * input.Height;
                 grassTex = input;
+            }
+            else
+            {
+                input.Dispose();
             }
         }
 
@@ -1014,7 +1020,9 @@ namespace Explodimals
             sb2.Draw(t, new Vector2(0, 0), Color.White);
 
             sb2.End();
+            sb2.Dispose();
             gd.SetRenderTarget(null);
+            t.Dispose();
 
             Texture2D input2 = input;
             return input2;
@@ -1042,8 +1050,10 @@ namespace Explodimals
             sb2.Draw(burnTex, Vector2.Zero, Color.White);
             sb2.Draw(t, p, null, Color.White * alph, texRot, new Vector2(t.Width / 2, t.Height / 2), (float)sizeDiv, SpriteEffects.None, 1);
             sb2.End();
+            sb2.Dispose();
             gd.SetRenderTarget(null);
 
+            burnTex.Dispose();
             burnTex = input;
 
             Texture2D mergedTexes = alphaTex;
@@ -1058,6 +1068,7 @@ namespace Explodimals
                 sb2.Draw(alphaTex, Vector2.Zero, Color.White);
                 sb2.Draw(grassTex, Vector2.Zero, Color.White);
                 sb2.End();
+                sb2.Dispose();
                 gd.SetRenderTarget(null);
 
                 mergedTexes = input;
@@ -1074,10 +1085,13 @@ namespace Explodimals
             sb2.Draw(burnTex, Vector2.Zero, Color.White);
 
             sb2.End();
+            sb2.Dispose();
             gd.SetRenderTarget(null);
 
             burnTex.Dispose();
             burnTex = input;
+            if (hasGrass)
+                mergedTexes.Dispose();
 
             Game1.alpha.Parameters["refl"].SetValue(true);
         }
@@ -1139,6 +1153,7 @@ namespace Explodimals
                 }
             }
             sb2.End();
+            sb2.Dispose();
             gd.SetRenderTarget(null);
 
             Texture2D mergedTexes = input;
@@ -1153,7 +1168,9 @@ namespace Explodimals
             sb2.Draw(mergedTexes, Vector2.Zero, Color.White);
 
             sb2.End();
+            sb2.Dispose();
             gd.SetRenderTarget(null);
+            mergedTexes.Dispose();
             Game1.alpha.Parameters["refl"].SetValue(true);
 
             return input;
@@ -1559,7 +1576,7 @@ namespace Explodimals
                             {
                                 left = ((Arc)l).Left();
                             }
-                            else if (((Arc)l).Right() > right)
+                            if (((Arc)l).Right() > right)
                             {
                                 right = ((Arc)l).Right();
                             }
@@ -1567,7 +1584,7 @@ namespace Explodimals
                             {
                                 top = ((Arc)l).Top();
                             }
-                            else if (((Arc)l).Bottom() > bottom)
+                            if (((Arc)l).Bottom() > bottom)
                             {
                                 bottom = ((Arc)l).Bottom();
                             }

@@ -427,6 +427,10 @@ namespace Explodimals
 
             Vector2 diff2 = l.end - l.start;
             float rotation2 = (float)Math.Atan2(diff2.Y, diff2.X);
+            if (rotation2 - rotation > Math.PI)
+                rotation2 -= MathHelper.TwoPi;
+            else if (rotation - rotation2 > Math.PI)
+                rotation2 += MathHelper.TwoPi;
 
             //average of the rotations
 

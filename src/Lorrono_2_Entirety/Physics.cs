@@ -14,12 +14,12 @@ namespace Explodimals
             {
                 if (p[j].InBounds(g1.pos, g1.radius))
                 {
-                    while (p[j].Contains(g1.pos))
+                    while (p[j].Contains(g1.pos) && g1.speed != Vector2.Zero)
                     {
                         Vector2 change = -g1.speed;
                         change.Normalize();
                         change *= g1.radius;
-                        g1.pos -= change;
+                        g1.pos += change;
                     }
                     for (int i = 0; i < p[j].lines.Length; i++)
                     {
@@ -158,7 +158,7 @@ namespace Explodimals
                 {
                     if (dist.Y < -Math.Abs(dist.X))
                     {
-                        g2.supported = 2;
+                        g1.supported = 2;
                     }
                     else
                     {
@@ -285,7 +285,7 @@ namespace Explodimals
                             }
                             g1.pos += rebound;
                             g1.spChange += normal;
-                            i = 0;
+                            i = -1;
                             count++;
                         }
                         if (count > g2.lines.Length)
@@ -533,7 +533,7 @@ namespace Explodimals
                     for (int i = 0; i < ((Polygon)p[c]).lines.Length; i++)
                     {
                         Vector2 dist = ((Polygon)p[c]).lines[i].Distance(gg.pos);
-                        if (dist.LengthSquared() < gg.radius)
+                        if (dist.LengthSquared() < gg.radius * gg.radius)
                         {
                             return 0;
                         }
@@ -600,7 +600,7 @@ namespace Explodimals
                     for (int i = 0; i < ((Polygon)p[c]).lines.Length; i++)
                     {
                         Vector2 dist = ((Polygon)p[c]).lines[i].Distance(gg.pos);
-                        if (dist.LengthSquared() < gg.radius)
+                        if (dist.LengthSquared() < gg.radius * gg.radius)
                         {
                             return 0;
                         }
@@ -792,7 +792,7 @@ namespace Explodimals
                     if (Physics.checkNewPos(g2, g1, -p2, p, t) == 2)
                     {
                         g2.pos -= p2;
-                        g2p = Vector2.Zero;
+                        g1p = Vector2.Zero;
                         hit1 = true;
                     }
                 }
@@ -979,7 +979,7 @@ namespace Explodimals
                     Vector2 test1 = new Vector2(realposback.X, 0);
                     test1.Normalize();
                     test1 *= realposback.Length();
-                    if (checkNewPos(g1, g2, test1, polys, new GameObject[] { }) == 2)
+                    if (realposback.X != 0 && checkNewPos(g1, g2, test1, polys, new GameObject[] { }) == 2)
                     {
                         g1.posChange += test1;
                         hit = true;
@@ -989,7 +989,7 @@ namespace Explodimals
                         Vector2 test2 = new Vector2(0, realposback.Y);
                         test2.Normalize();
                         test2 *= realposback.Length();
-                        if (checkNewPos(g1, g2, test2, polys, new GameObject[] { }) == 2)
+                        if (realposback.Y != 0 && checkNewPos(g1, g2, test2, polys, new GameObject[] { }) == 2)
                         {
                             g1.posChange += test2;
                             hit = true;

@@ -25,9 +25,11 @@ namespace Explodimals
             start = v1;
             end = v2;
             radius = r;
-            findLength();
-            findCentre();
             inny = counterclockwise;
+            findCentre();
+            float halfChord = (v2 - v1).Length() / 2;
+            centre -= (mid() - centre) / radius * (float)Math.Sqrt(Math.Max(0, radius * radius - halfChord * halfChord));
+            findLength();
         }
         public Arc(Coord v1, Coord v2, bool counterclockwise)
         {
@@ -35,9 +37,9 @@ namespace Explodimals
             end = v2;
             Coord toCouldBeRadiusLength = v1 - v2;
             radius = toCouldBeRadiusLength.Length() / 2;
-            findLength();
-            findCentre();
             inny = counterclockwise;
+            findCentre();
+            findLength();
         }
         public override Line copy()
         {
@@ -562,7 +564,7 @@ namespace Explodimals
                     {
                         angle = getAngle(ret[0]);
                     }
-                    else if ((((Arc)l2).withinArc(ret[1])))
+                    if (angle == -1 && (((Arc)l2).withinArc(ret[1])))
                     {
                         angle = getAngle(ret[1]);
                     }
@@ -806,13 +808,13 @@ namespace Explodimals
                 Coord tayngent;
                 if (useStart)
                 {
-                    tayngent = start - centre;
+                    tayngent = start - ((Arc)l).centre;
                 }
                 else
                 {
-                    tayngent = end - centre;
+                    tayngent = end - ((Arc)l).centre;
                 }
-                if (inny)
+                if (((Arc)l).inny)
                 {
                     tayngle = (float)Math.Atan2(-tayngent.X, tayngent.Y);
                 }
@@ -826,6 +828,10 @@ namespace Explodimals
                 Coord dif = l.end - l.start;
                 tayngle = (float)Math.Atan2(dif.Y, dif.X);
             }
+            if (tayngle - angle > Math.PI)
+                tayngle -= MathHelper.TwoPi;
+            else if (angle - tayngle > Math.PI)
+                tayngle += MathHelper.TwoPi;
 
             return (angle + tayngle) / 2;
         }
