@@ -56,6 +56,7 @@ namespace Explodimals.Tests
                 Assert.Equal(music, Game1.audio.musicVolume);
 
                 // the separation set in a level's pause menu: B cancels it, A saves it
+                Game1.r3d.mode = 0;
                 float separation = Game1.r3d.separation;
                 Play.ToMap(game);
                 Play.ToLevel(game, 0);
@@ -64,22 +65,17 @@ namespace Explodimals.Tests
                 Play.Press(game, Keys.A);
                 for (int i = Game1.r3d.mode; i < 4; i++)
                     Play.Press(game, Keys.Down);
-                Play.Hold(game, Keys.Right, 30);
+                Play.Hold(game, Keys.Right, 10);
                 Play.Press(game, Keys.B);
                 Assert.Equal(separation, Game1.r3d.separation);
                 Play.Press(game, Keys.Down);
                 Play.Press(game, Keys.A);
                 for (int i = Game1.r3d.mode; i < 4; i++)
                     Play.Press(game, Keys.Down);
-                Play.Hold(game, Keys.Right, 30);
+                Play.Hold(game, Keys.Right, 10);
                 Play.Press(game, Keys.A);
-                float moved = Game1.r3d.separation;
-                Assert.NotEqual(separation, moved);
-                Game1.r3d.separation = separation;
-                Play.Menu();
-                Game1.device = null;
-                Play.Title(game);
-                Assert.Equal(moved, Game1.r3d.separation);
+                Assert.NotEqual(separation, Game1.r3d.separation);
+                Assert.Equal(Game1.r3d.separation, new Options().seperation);
 
                 Game1.r3d.separation = 1;
                 Game1.r3d.mode = 0;
