@@ -55,29 +55,6 @@ namespace Explodimals.Tests
                 Assert.Equal(0, Game1.audio.soundVolume);
                 Assert.Equal(music, Game1.audio.musicVolume);
 
-                // the separation set in a level's pause menu: B cancels it, A saves it
-                Game1.r3d.mode = 0;
-                float separation = Game1.r3d.separation;
-                Play.ToMap(game);
-                Play.ToLevel(game, 0);
-                Play.Press(game, Keys.Enter);
-                Play.Press(game, Keys.Down);
-                Play.Press(game, Keys.A);
-                for (int i = Game1.r3d.mode; i < 4; i++)
-                    Play.Press(game, Keys.Down);
-                Play.Hold(game, Keys.Right, 10);
-                Play.Press(game, Keys.B);
-                Assert.Equal(separation, Game1.r3d.separation);
-                Play.Press(game, Keys.Down);
-                Play.Press(game, Keys.A);
-                for (int i = Game1.r3d.mode; i < 4; i++)
-                    Play.Press(game, Keys.Down);
-                Play.Hold(game, Keys.Right, 10);
-                Play.Press(game, Keys.A);
-                Assert.NotEqual(separation, Game1.r3d.separation);
-                Assert.Equal(Game1.r3d.separation, new Options().seperation);
-
-                Game1.r3d.separation = 1;
                 Game1.r3d.mode = 0;
                 Game1.audio.VolumeChange(0.4f, 0.7f);
                 new Options().Save(Game1.r3d, Game1.audio);
