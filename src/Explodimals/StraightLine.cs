@@ -427,10 +427,7 @@ namespace Explodimals
 
             Vector2 diff2 = l.end - l.start;
             float rotation2 = (float)Math.Atan2(diff2.Y, diff2.X);
-            if (rotation2 - rotation > Math.PI)
-                rotation2 -= MathHelper.TwoPi;
-            else if (rotation - rotation2 > Math.PI)
-                rotation2 += MathHelper.TwoPi;
+            rotation2 = rotation + MathHelper.WrapAngle(rotation2 - rotation);
 
             //average of the rotations
 

@@ -828,10 +828,7 @@ namespace Explodimals
                 Coord dif = l.end - l.start;
                 tayngle = (float)Math.Atan2(dif.Y, dif.X);
             }
-            if (tayngle - angle > Math.PI)
-                tayngle -= MathHelper.TwoPi;
-            else if (angle - tayngle > Math.PI)
-                tayngle += MathHelper.TwoPi;
+            tayngle = angle + MathHelper.WrapAngle(tayngle - angle);
 
             return (angle + tayngle) / 2;
         }
