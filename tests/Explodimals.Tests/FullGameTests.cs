@@ -124,11 +124,7 @@ namespace Explodimals.Tests
                     Assert.All(settings[s].layers, l => Assert.NotNull(l));
                     Assert.False(objects.choosingLevel);
 
-                    Play.Press(game, Keys.Enter);
-                    for (int i = 0; i < 4; i++)
-                        Play.Press(game, Keys.Down);
-                    Play.Press(game, Keys.A);
-                    Play.Press(game, Keys.A);
+                    Play.PauseAndConfirm(game, 4);
                     Assert.True(objects.choosingLevel);
                 }
             });
@@ -156,11 +152,7 @@ namespace Explodimals.Tests
                     Assert.True(ObjectHandler.obj[2].Length > 40);
                     // Retry in the pause menu loads the credits again and frees the last load's textures
                     Texture2D bomb = ObjectHandler.bomb;
-                    Play.Press(game, Keys.Enter);
-                    for (int i = 0; i < 3; i++)
-                        Play.Press(game, Keys.Down);
-                    Play.Press(game, Keys.A);
-                    Play.Press(game, Keys.A);
+                    Play.PauseAndConfirm(game, 3);
                     Assert.True(bomb.IsDisposed);
                     Assert.True(ObjectHandler.obj[2].Length > 40);
                     Play.Frames(game, 5);

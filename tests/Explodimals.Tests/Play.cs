@@ -146,6 +146,16 @@ namespace Explodimals.Tests
             Press(game, Keys.A);
         }
 
+        // Enter pauses a level; picks item n of the pause menu (3 Retry, 4 Quit) and Yes to "Are you sure?".
+        public static void PauseAndConfirm(Game1 game, int n)
+        {
+            Press(game, Keys.Enter);
+            for (int i = 0; i < n; i++)
+                Press(game, Keys.Down);
+            Press(game, Keys.A);
+            Press(game, Keys.A);
+        }
+
         public static GameObject Player
         {
             get { return ObjectHandler.obj[2][0]; }
