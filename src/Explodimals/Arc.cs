@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Microsoft.Xna.Framework;
-using Coord = Microsoft.Xna.Framework.Vector2;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace Explodimals
@@ -9,9 +8,9 @@ namespace Explodimals
     class Arc : Line
     {
         public float radius;
-        public Coord centre;
+        public Vector2 centre;
         public bool inny;
-        public Arc(Coord v1, Coord v2, Coord c, bool counterclockwise)
+        public Arc(Vector2 v1, Vector2 v2, Vector2 c, bool counterclockwise)
         {
             start = v1;
             end = v2;
@@ -20,7 +19,7 @@ namespace Explodimals
             inny = counterclockwise;
             findLength();
         }
-        public Arc(Coord v1, Coord v2, float r, bool counterclockwise)
+        public Arc(Vector2 v1, Vector2 v2, float r, bool counterclockwise)
         {
             start = v1;
             end = v2;
@@ -31,11 +30,11 @@ namespace Explodimals
             centre -= (mid() - centre) / radius * (float)Math.Sqrt(Math.Max(0, radius * radius - halfChord * halfChord));
             findLength();
         }
-        public Arc(Coord v1, Coord v2, bool counterclockwise)
+        public Arc(Vector2 v1, Vector2 v2, bool counterclockwise)
         {
             start = v1;
             end = v2;
-            Coord toCouldBeRadiusLength = v1 - v2;
+            Vector2 toCouldBeRadiusLength = v1 - v2;
             radius = toCouldBeRadiusLength.Length() / 2;
             inny = counterclockwise;
             findCentre();
@@ -67,19 +66,19 @@ namespace Explodimals
             float angle = Math.Abs(angleS - angleE);
             length = circumference * (angle / ((float)Math.PI * 2));
         }
-        public override Coord mid()
+        public override Vector2 mid()
         {
             Line cord = new StraightLine(start, end);
-            Coord halfway = cord.normal() * radius;
+            Vector2 halfway = cord.normal() * radius;
             if (inny)
             {
                 halfway *= -1;
             }
             return centre + halfway;
         }
-        public override Coord normal()
+        public override Vector2 normal()
         {
-            Coord ret = mid() - centre;
+            Vector2 ret = mid() - centre;
             ret.Normalize();
             if (inny)
             {
@@ -122,7 +121,7 @@ namespace Explodimals
             }
             else
             {
-                Coord halfway = mid();
+                Vector2 halfway = mid();
                 if (depth == 1)
                 {
                     Line[] ret = new Line[2];
@@ -163,8 +162,8 @@ namespace Explodimals
                 if (thingYoullSqrt < radius)
                 {
                     float hat = (float)Math.Sqrt(radius * radius - thingYoullSqrt * thingYoullSqrt);
-                    Coord one = centre + new Coord(-hat, thingYoullSqrt);
-                    Coord two = centre + new Coord(hat, thingYoullSqrt);
+                    Vector2 one = centre + new Vector2(-hat, thingYoullSqrt);
+                    Vector2 two = centre + new Vector2(hat, thingYoullSqrt);
                     if (one.X > l2.start.X && withinArc(one))
                     {
                         found++;
@@ -179,22 +178,22 @@ namespace Explodimals
         }
         public int intersectsOnce(Line l2)
         {
-            Coord touchPoint = l2.Distance(centre);
+            Vector2 touchPoint = l2.Distance(centre);
             if (touchPoint.Length() <= radius)
             {
                 float atoc = touchPoint.Length();
                 float intersectRadius = (float)Math.Sqrt(radius * radius - atoc * atoc);
-                Coord mid = centre + touchPoint;
-                Coord a = l2.end - l2.start;
+                Vector2 mid = centre + touchPoint;
+                Vector2 a = l2.end - l2.start;
                 a.Normalize();
                 a *= intersectRadius;
-                Coord b = -a;
+                Vector2 b = -a;
                 a = a + mid;
                 b = b + mid;
                 int ret = 0;
                 if (withinArc(a))
                 {
-                    Coord toA = centre - l2.end;//if this line passes through each arc, yet both intersection points are not within their arcs, then the answer is DNE, else there is one.
+                    Vector2 toA = centre - l2.end;//if this line passes through each arc, yet both intersection points are not within their arcs, then the answer is DNE, else there is one.
                     if (toA.Length() > radius)
                     {
                         ret++;
@@ -202,7 +201,7 @@ namespace Explodimals
                 }
                 if (withinArc(b))
                 {
-                    Coord toA = centre - l2.start;
+                    Vector2 toA = centre - l2.start;
                     if (toA.Length() > radius)
                     {
                         ret++;
@@ -216,23 +215,23 @@ namespace Explodimals
         {
             if (l2.GetType().Name == "Arc")
             {
-                Coord distConnect = ((Arc)l2).centre - centre;//If they are too far apart, return false;
+                Vector2 distConnect = ((Arc)l2).centre - centre;//If they are too far apart, return false;
                 if (distConnect.Length() > radius + ((Arc)l2).radius)
                 {
                     return false;
                 }
-                Coord distConnectRev = ((Arc)l2).centre - centre;//If one is within the other, return false.
+                Vector2 distConnectRev = ((Arc)l2).centre - centre;//If one is within the other, return false.
                 if (distConnectRev.Length() + ((Arc)l2).radius < radius)
                 {
                     return false;
                 }
-                Coord baseConnect = centre - ((Arc)l2).centre;
+                Vector2 baseConnect = centre - ((Arc)l2).centre;
                 if (baseConnect.Length() > 0)
                 {
-                    Coord[] ret = new Coord[2];
+                    Vector2[] ret = new Vector2[2];
                     float a = (radius * radius - ((Arc)l2).radius * ((Arc)l2).radius + baseConnect.Length() * baseConnect.Length()) / (2 * baseConnect.Length());
                     float h = (float)Math.Sqrt(radius * radius - a * a);
-                    Coord p2 = centre + a * (((Arc)l2).centre - centre) / baseConnect.Length();
+                    Vector2 p2 = centre + a * (((Arc)l2).centre - centre) / baseConnect.Length();
                     ret[0].X = p2.X + h * (((Arc)l2).centre.Y - centre.Y) / baseConnect.Length();
                     ret[0].Y = p2.Y - h * (((Arc)l2).centre.X - centre.X) / baseConnect.Length();
                     ret[1].X = p2.X - h * (((Arc)l2).centre.Y - centre.Y) / baseConnect.Length();
@@ -245,22 +244,22 @@ namespace Explodimals
             }
             else
             {
-                Coord touchPoint = l2.Distance(centre);
+                Vector2 touchPoint = l2.Distance(centre);
                 if (touchPoint.Length() <= radius)
                 {
                     float atoc = touchPoint.Length();
                     float intersectRadius = (float)Math.Sqrt(radius * radius - atoc * atoc);
-                    Coord mid = centre + touchPoint;
-                    Coord a = l2.end - l2.start;
+                    Vector2 mid = centre + touchPoint;
+                    Vector2 a = l2.end - l2.start;
                     a.Normalize();
                     a *= intersectRadius;
-                    Coord b = -a;
+                    Vector2 b = -a;
                     a = a + mid;
                     b = b + mid;
                     bool ret = false;
                     if (withinArc(a))
                     {
-                        Coord toAConnect = centre - l2.end;//if this line passes through each arc, yet both intersection points are not within their arcs, then the answer is DNE, else there is one. 
+                        Vector2 toAConnect = centre - l2.end;//if this line passes through each arc, yet both intersection points are not within their arcs, then the answer is DNE, else there is one. 
                         if (toAConnect.Length() > radius)
                         {
                             ret = true;
@@ -268,7 +267,7 @@ namespace Explodimals
                     }
                     if (withinArc(b))
                     {
-                        Coord toAConnect = centre - l2.start;
+                        Vector2 toAConnect = centre - l2.start;
                         if (toAConnect.Length() > radius)
                         {
                           ret = true;
@@ -279,20 +278,20 @@ namespace Explodimals
             }
             return false;
         }
-        public bool inside(Coord v)
+        public bool inside(Vector2 v)
         {
-            Coord sub = v - centre;
+            Vector2 sub = v - centre;
             if (sub.Length() <= radius)
             {
                 return true;
             }
             return false;
         }
-        public bool withinArc(Coord v)
+        public bool withinArc(Vector2 v)
         {
-            Coord a = start - centre;
-            Coord b = end - centre;
-            Coord m = v - centre;
+            Vector2 a = start - centre;
+            Vector2 b = end - centre;
+            Vector2 m = v - centre;
             double startAngle = Math.Atan2(a.Y, a.X);
             double endAngle = Math.Atan2(b.Y, b.X);
             double middle = Math.Atan2(m.Y, m.X);
@@ -335,7 +334,7 @@ namespace Explodimals
         }
         public float Left()
         {
-            Coord a = centre - new Coord(radius, 0);
+            Vector2 a = centre - new Vector2(radius, 0);
             if (withinArc(a))
             {
                 return a.X;
@@ -344,7 +343,7 @@ namespace Explodimals
         }
         public float Right()
         {
-            Coord a = centre + new Coord(radius, 0);
+            Vector2 a = centre + new Vector2(radius, 0);
             if (withinArc(a))
             {
                 return a.X;
@@ -353,7 +352,7 @@ namespace Explodimals
         }
         public float Top()
         {
-            Coord a = centre - new Coord(0, radius);
+            Vector2 a = centre - new Vector2(0, radius);
             if (withinArc(a))
             {
                 return a.Y;
@@ -362,18 +361,18 @@ namespace Explodimals
         }
         public float Bottom()
         {
-            Coord a = centre + new Coord(0, radius);
+            Vector2 a = centre + new Vector2(0, radius);
             if (withinArc(a))
             {
                 return a.Y;
             }
             return Math.Max(start.Y, end.Y);
         }
-        private float getAngle(Coord v)
+        private float getAngle(Vector2 v)
         {
-            Coord a = start - centre;
-            Coord b = end - centre;
-            Coord m = v - centre;
+            Vector2 a = start - centre;
+            Vector2 b = end - centre;
+            Vector2 m = v - centre;
             double startAngle = Math.Atan2(a.Y, a.X);
             double endAngle = Math.Atan2(b.Y, b.X);
             double middle = Math.Atan2(m.Y, m.X);
@@ -410,12 +409,12 @@ namespace Explodimals
             }
             return -1;
         }
-        public override Coord[] intersectCircle(Coord cent, float rad)
+        public override Vector2[] intersectCircle(Vector2 cent, float rad)
         {
-            Coord distance = centre - cent;
+            Vector2 distance = centre - cent;
             if (distance.Length() > radius + rad || distance.Length() < Math.Abs(radius - rad))
             {
-                return new Coord[0];
+                return new Vector2[0];
             }
             float a = (radius * radius - rad * rad + distance.LengthSquared()) / (2 * distance.Length());
             float hat = (float)Math.Sqrt(radius * radius - a * a);
@@ -423,27 +422,27 @@ namespace Explodimals
             float yehy = centre.Y + a * (cent.Y - centre.Y) / distance.Length();
             float yeh3x = yehx + hat * (cent.Y - centre.Y) / distance.Length();
             float yeh3y = yehy - hat * (cent.X - centre.X) / distance.Length();
-            Coord res1 = new Coord(yeh3x, yeh3y);
+            Vector2 res1 = new Vector2(yeh3x, yeh3y);
             yeh3x = yehx - hat * (cent.Y - centre.Y) / distance.Length();
             yeh3y = yehy + hat * (cent.X - centre.X) / distance.Length();
-            Coord res2 = new Coord(yeh3x, yeh3y);
+            Vector2 res2 = new Vector2(yeh3x, yeh3y);
 
             if (!withinArc(res1))
             {
                 if (!withinArc(res2))
                 {
-                    return new Coord[0];
+                    return new Vector2[0];
                 }
                 else
                 {
-                    Coord[] toReturn = new Coord[1];
+                    Vector2[] toReturn = new Vector2[1];
                     toReturn[0] = res2;
                     return toReturn;
                 }
             }
             else if (!withinArc(res2))
             {
-                Coord[] toReturn = new Coord[1];
+                Vector2[] toReturn = new Vector2[1];
                 toReturn[0] = res1;
                 return toReturn;
             }
@@ -453,38 +452,38 @@ namespace Explodimals
             {
                 if (angleRes2 == -1)
                 {
-                    return new Coord[0];
+                    return new Vector2[0];
                 }
                 else
                 {
-                    Coord[] toReturn = new Coord[1];
+                    Vector2[] toReturn = new Vector2[1];
                     toReturn[0] = res2;
                     return toReturn;
                 }
             }
             else if (angleRes2 == -1)
             {
-                Coord[] toReturn = new Coord[1];
+                Vector2[] toReturn = new Vector2[1];
                 toReturn[0] = res1;
                 return toReturn;
             }
             if (angleRes1 < angleRes2)
             {
-                Coord[] toReturn = new Coord[2];
+                Vector2[] toReturn = new Vector2[2];
                 toReturn[0] = res1;
                 toReturn[1] = res2;
                 return toReturn;
             }
             else
             {
-                Coord[] toReturn = new Coord[2];
+                Vector2[] toReturn = new Vector2[2];
                 toReturn[1] = res1;
                 toReturn[0] = res2;
                 return toReturn;
             }
         }
 
-        public override Line StopAt(Coord v)
+        public override Line StopAt(Vector2 v)
         {
             if (Distance(v).Length() != 0)
             {
@@ -492,7 +491,7 @@ namespace Explodimals
             }
             return new Arc(start, v, centre, inny);
         }
-        public override Line StartAt(Coord v)
+        public override Line StartAt(Vector2 v)
         {
             if (Distance(v).Length() != 0)
             {
@@ -500,9 +499,9 @@ namespace Explodimals
             }
             return new Arc(v, end, centre, inny);
         }
-        public override Line StartStopAt(Coord st, Coord stop)
+        public override Line StartStopAt(Vector2 st, Vector2 stop)
         {
-            Coord dis = Distance(st);
+            Vector2 dis = Distance(st);
             if (dis.Length() != 0)
             {
                 st += Distance(st);
@@ -513,24 +512,24 @@ namespace Explodimals
             }
             return new Arc(st, stop, centre, inny);
         }
-        public Coord GetThePointWhereAVerticalLineIntersectsThisArc(float xCoordinateOfTheVerticalLine)
+        public Vector2 GetThePointWhereAVerticalLineIntersectsThisArc(float xCoordinateOfTheVerticalLine)
         {
             float disFromCentreX = xCoordinateOfTheVerticalLine - centre.X;
             float hat = (float)(Math.Sqrt(radius * radius - disFromCentreX * disFromCentreX));
-            Coord possi1 = new Coord(xCoordinateOfTheVerticalLine, centre.Y + hat);
-            Coord possi2 = new Coord(xCoordinateOfTheVerticalLine, centre.Y - hat);
+            Vector2 possi1 = new Vector2(xCoordinateOfTheVerticalLine, centre.Y + hat);
+            Vector2 possi2 = new Vector2(xCoordinateOfTheVerticalLine, centre.Y - hat);
             if (withinArc(possi1))
             {
                 return possi1;
             }
             return possi2;
         }
-        public Coord GetThePointWhereAHorizontalLineIntersectsThisArc(float yCoordinateOfTheHorizontalLine)
+        public Vector2 GetThePointWhereAHorizontalLineIntersectsThisArc(float yCoordinateOfTheHorizontalLine)
         {
             float disFromCentreY = yCoordinateOfTheHorizontalLine - centre.Y;
             float hat = (float)(Math.Sqrt(radius * radius - disFromCentreY * disFromCentreY));
-            Coord possi1 = new Coord(centre.X + hat, yCoordinateOfTheHorizontalLine);
-            Coord possi2 = new Coord(centre.X - hat, yCoordinateOfTheHorizontalLine);
+            Vector2 possi1 = new Vector2(centre.X + hat, yCoordinateOfTheHorizontalLine);
+            Vector2 possi2 = new Vector2(centre.X - hat, yCoordinateOfTheHorizontalLine);
             if (withinArc(possi1))
             {
                 return possi1;
@@ -544,18 +543,18 @@ namespace Explodimals
             if (l2.GetType().Name == "Arc")
             {
                 
-                Coord distConnect = ((Arc)l2).centre - centre;
+                Vector2 distConnect = ((Arc)l2).centre - centre;
                 if (distConnect.Length() > radius + ((Arc)l2).radius)
                 {
                     return -1;//-1 for false, [0,1] for percent along
                 }
-                Coord baseConnect = centre - ((Arc)l2).centre;
+                Vector2 baseConnect = centre - ((Arc)l2).centre;
                 if (baseConnect.Length() > 0)
                 {
-                    Coord[] ret = new Coord[2];
+                    Vector2[] ret = new Vector2[2];
                     float a = (radius * radius - ((Arc)l2).radius * ((Arc)l2).radius + baseConnect.Length() * baseConnect.Length()) / (2 * baseConnect.Length());
                     float h = (float)Math.Sqrt(radius * radius - a * a);
-                    Coord p2 = centre + a * (((Arc)l2).centre - centre) / baseConnect.Length();
+                    Vector2 p2 = centre + a * (((Arc)l2).centre - centre) / baseConnect.Length();
                     ret[0].X = p2.X + h * (((Arc)l2).centre.Y - centre.Y) / baseConnect.Length();
                     ret[0].Y = p2.Y - h * (((Arc)l2).centre.X - centre.X) / baseConnect.Length();
                     ret[1].X = p2.X - h * (((Arc)l2).centre.Y - centre.Y) / baseConnect.Length();
@@ -578,8 +577,8 @@ namespace Explodimals
                     if (thingYoullSqrt < radius)
                     {
                         float hat = (float)Math.Sqrt(radius * radius - thingYoullSqrt * thingYoullSqrt);
-                        Coord one = centre + new Coord(-hat, thingYoullSqrt);
-                        Coord two = centre + new Coord(hat, thingYoullSqrt);
+                        Vector2 one = centre + new Vector2(-hat, thingYoullSqrt);
+                        Vector2 two = centre + new Vector2(hat, thingYoullSqrt);
                         if (one.X > l2.start.X && withinArc(one))
                         {
                             angle = getAngle(one);
@@ -601,12 +600,12 @@ namespace Explodimals
             toReturn += inny;
             return toReturn;
         }
-        public override Coord Distance(Coord v)
+        public override Vector2 Distance(Vector2 v)
         {
             if (!withinArc(v))
             {
-                Coord toStart = start - v;
-                Coord toEnd = end - v;
+                Vector2 toStart = start - v;
+                Vector2 toEnd = end - v;
                 if (toStart.Length() < toEnd.Length())
                 {
                     return toStart;
@@ -616,16 +615,16 @@ namespace Explodimals
                     return toEnd;
                 }
             }
-            Coord disFromCent = v - centre;
+            Vector2 disFromCent = v - centre;
             float distance = radius - disFromCent.Length();
             disFromCent.Normalize();
             return disFromCent * distance;
         }
-        public override bool DrawGrass(SpriteBatch sb, Texture2D t, Coord offset, float size, Polygon[] polys)
+        public override bool DrawGrass(SpriteBatch sb, Texture2D t, Vector2 offset, float size, Polygon[] polys)
         {
             bool ret = false;
-            Coord loc = start - offset;
-            Coord origin = centre - offset;
+            Vector2 loc = start - offset;
+            Vector2 origin = centre - offset;
             float remaining = size;
             if (inny)
             {
@@ -634,7 +633,7 @@ namespace Explodimals
                     remaining = Game1.rnd.Next((int)(size / 2), (int)size + 1);
                     byte shade = (byte)Game1.rnd.Next(200, 256);
                     Color c = new Color(shade, shade, shade);
-                    Coord rel = loc - origin;
+                    Vector2 rel = loc - origin;
                     rel.Normalize();
                     rel *= radius;
                     loc = origin + rel;
@@ -643,14 +642,14 @@ namespace Explodimals
                     if (rel.Y >= 0)//if its on the bottom of this slice of circle
                     {
                         bool canDraw = true;
-                        Coord right = offset + loc;
+                        Vector2 right = offset + loc;
                         if ((right - centre).X < 0)
                         {
-                            right += new Coord(size / 2, -4);
+                            right += new Vector2(size / 2, -4);
                         }
                         else
                         {
-                            right += new Coord(-size / 2, -4);
+                            right += new Vector2(-size / 2, -4);
                         }
                         foreach (Polygon p in polys)
                         {
@@ -666,17 +665,17 @@ namespace Explodimals
                             int mirrored = Game1.rnd.Next(2);//50% chance Mirrored.
                             if (mirrored == 1)
                             {
-                                sb.Draw(t, loc, null, c, orientation, new Coord(0, t.Height), (float)(remaining / t.Height), SpriteEffects.None, 1);
+                                sb.Draw(t, loc, null, c, orientation, new Vector2(0, t.Height), (float)(remaining / t.Height), SpriteEffects.None, 1);
                             }
                             else
                             {
-                                sb.Draw(t, loc, null, c, orientation, new Coord(0, t.Height), (float)(remaining / t.Height), SpriteEffects.FlipHorizontally, 1);
+                                sb.Draw(t, loc, null, c, orientation, new Vector2(0, t.Height), (float)(remaining / t.Height), SpriteEffects.FlipHorizontally, 1);
                             }
                         }
                     }
 
-                    Coord normal = loc - origin;
-                    Coord shift = new Coord(normal.Y, -normal.X);
+                    Vector2 normal = loc - origin;
+                    Vector2 shift = new Vector2(normal.Y, -normal.X);
                     shift.Normalize();
                     shift *= remaining / 2;
                     loc += shift;
@@ -689,7 +688,7 @@ namespace Explodimals
                     remaining = Game1.rnd.Next((int)(size / 2), (int)size + 1);
                     byte shade = (byte)Game1.rnd.Next(200, 256);
                     Color c = new Color(shade, shade, shade);
-                    Coord rel = loc - origin;
+                    Vector2 rel = loc - origin;
                     rel.Normalize();
                     rel *= radius - 1;
                     loc = origin + rel;
@@ -699,20 +698,20 @@ namespace Explodimals
                         {
                             float orientation = (float)Math.Atan2(rel.X, -rel.Y);
                             ret = true;
-                            sb.Draw(t, end - offset, null, Color.White, orientation, new Coord(t.Width, t.Height), (float)(remaining / t.Height), SpriteEffects.None, 1);
+                            sb.Draw(t, end - offset, null, Color.White, orientation, new Vector2(t.Width, t.Height), (float)(remaining / t.Height), SpriteEffects.None, 1);
                         }
                         else
                         {
                             float orientation = (float)Math.Atan2(rel.X, -rel.Y);
                             bool canDraw = true;
-                            Coord right = offset + loc;
+                            Vector2 right = offset + loc;
                             if ((right - centre).X > 0)
                             {
-                                right += new Coord(size / 2, -4);
+                                right += new Vector2(size / 2, -4);
                             }
                             else
                             {
-                                right += new Coord(-size / 2, -4);
+                                right += new Vector2(-size / 2, -4);
                             }
                             foreach (Polygon p in polys)
                             {
@@ -728,18 +727,18 @@ namespace Explodimals
                                 int mirrored = Game1.rnd.Next(2);//50% chance Mirrored.
                                 if (mirrored == 1)
                                 {
-                                    sb.Draw(t, loc, null, Color.White, orientation, new Coord(0, t.Height), (float)(remaining / t.Height), SpriteEffects.None, 1);
+                                    sb.Draw(t, loc, null, Color.White, orientation, new Vector2(0, t.Height), (float)(remaining / t.Height), SpriteEffects.None, 1);
                                 }
                                 else
                                 {
-                                    sb.Draw(t, loc, null, Color.White, orientation, new Coord(0, t.Height), (float)(remaining / t.Height), SpriteEffects.FlipHorizontally, 1);
+                                    sb.Draw(t, loc, null, Color.White, orientation, new Vector2(0, t.Height), (float)(remaining / t.Height), SpriteEffects.FlipHorizontally, 1);
                                 }
                             }
                         }
                     }
 
-                    Coord normal = loc - origin;
-                    Coord shift = new Coord(-normal.Y, normal.X);
+                    Vector2 normal = loc - origin;
+                    Vector2 shift = new Vector2(-normal.Y, normal.X);
                     shift.Normalize();
                     shift *= remaining / 2;
                     loc += shift;
@@ -749,7 +748,7 @@ namespace Explodimals
         }
         public override double AngleStart()
         {
-            Coord rel = start - centre;
+            Vector2 rel = start - centre;
             double angle;
             if (inny)
             {
@@ -763,7 +762,7 @@ namespace Explodimals
         }
         public override double AngleEnd()
         {
-            Coord rel = end - centre;
+            Vector2 rel = end - centre;
             double angle;
             if (inny)
             {
@@ -777,7 +776,7 @@ namespace Explodimals
         }
         public override float AngleWith(Line l)
         {
-            Coord rel;
+            Vector2 rel;
             bool useStart;
             if (l.end == start)
             {
@@ -805,7 +804,7 @@ namespace Explodimals
             float tayngle;
             if (l.GetType().Name == "Arc")
             {
-                Coord tayngent;
+                Vector2 tayngent;
                 if (useStart)
                 {
                     tayngent = start - ((Arc)l).centre;
@@ -825,7 +824,7 @@ namespace Explodimals
             }
             else
             {
-                Coord dif = l.end - l.start;
+                Vector2 dif = l.end - l.start;
                 tayngle = (float)Math.Atan2(dif.Y, dif.X);
             }
             tayngle = angle + MathHelper.WrapAngle(tayngle - angle);
@@ -834,28 +833,28 @@ namespace Explodimals
         }
         public override void Draw(Render3D r3d, Texture2D tex, Color c, bool scroll)
         {
-            Coord start = this.centre;
+            Vector2 start = this.centre;
             start.Y += radius;
-            Coord start2 = start;
+            Vector2 start2 = start;
             float thickness = 1;
             for (int i = 0; i <= Math.PI * radius * 1.1f; i += (int)thickness)
             {
                 if (withinArc(start))
                 {
-                    r3d.AddTex(tex, 0, start, thickness, c, 1, 0, Coord.Zero, scroll);
+                    r3d.AddTex(tex, 0, start, thickness, c, 1, 0, Vector2.Zero, scroll);
                 }
                 if (withinArc(start2))
                 {
-                    r3d.AddTex(tex, 0, start2, thickness, c, 1, 0, Coord.Zero, scroll);
+                    r3d.AddTex(tex, 0, start2, thickness, c, 1, 0, Vector2.Zero, scroll);
                 }
 
-                Coord towardsCentre = start - centre;
-                Coord perpenRight = new Coord(towardsCentre.Y, -towardsCentre.X);
+                Vector2 towardsCentre = start - centre;
+                Vector2 perpenRight = new Vector2(towardsCentre.Y, -towardsCentre.X);
                 perpenRight.Normalize();
                 perpenRight *= thickness;
                 start += perpenRight;
                 towardsCentre = start2 - centre;
-                perpenRight = new Coord(towardsCentre.Y, -towardsCentre.X);
+                perpenRight = new Vector2(towardsCentre.Y, -towardsCentre.X);
                 perpenRight.Normalize();
                 perpenRight *= thickness;
                 start2 -= perpenRight;
@@ -863,28 +862,28 @@ namespace Explodimals
         }
         public override void Draw(Render3D r3d, Texture2D tex, Color c, bool scroll, int t, bool dotted)
         {
-            Coord start = this.centre;
+            Vector2 start = this.centre;
             start.Y += radius;
-            Coord start2 = start;
+            Vector2 start2 = start;
             float thickness = t;
             for (int i = 0; i <= Math.PI * radius * 1.1f; i += (int)thickness)
             {
                 if (withinArc(start))
                 {
-                    r3d.AddTex(tex, 0, start, thickness, c, 1, 0, Coord.Zero, scroll);
+                    r3d.AddTex(tex, 0, start, thickness, c, 1, 0, Vector2.Zero, scroll);
                 }
                 if (withinArc(start2))
                 {
-                    r3d.AddTex(tex, 0, start2, thickness, c, 1, 0, Coord.Zero, scroll);
+                    r3d.AddTex(tex, 0, start2, thickness, c, 1, 0, Vector2.Zero, scroll);
                 }
 
-                Coord towardsCentre = start - centre;
-                Coord perpenRight = new Coord(towardsCentre.Y, -towardsCentre.X);
+                Vector2 towardsCentre = start - centre;
+                Vector2 perpenRight = new Vector2(towardsCentre.Y, -towardsCentre.X);
                 perpenRight.Normalize();
                 perpenRight *= thickness;
                 start += perpenRight;
                 towardsCentre = start2 - centre;
-                perpenRight = new Coord(towardsCentre.Y, -towardsCentre.X);
+                perpenRight = new Vector2(towardsCentre.Y, -towardsCentre.X);
                 perpenRight.Normalize();
                 perpenRight *= thickness;
                 start2 -= perpenRight;
