@@ -53,7 +53,7 @@ namespace Explodimals
             cc.R = (byte)Game1.rnd.Next(256);
             cc.G = (byte)Game1.rnd.Next(256);
             cc.B = (byte)Game1.rnd.Next(256);
-            cc.A = (byte)2;
+            cc.A = 2;
             Texture2D tx2 = FaceDesigner.faces[0].tex;
             Vector2 i = new Vector2(s / 2, s / 2);
             Vector2 j = new Vector2(tx2.Width / 2, tx2.Height / 2);
@@ -66,7 +66,7 @@ namespace Explodimals
             cc.R = (byte)(255 - cc.R);
             cc.G = (byte)(255 - cc.G);
             cc.B = (byte)(255 - cc.B);
-            cc.A = (byte)255;
+            cc.A = 255;
             sb.DrawString(Game1.font1, ch.ToString(), new Vector2(s / 2, s / 2), cc, 0, fontSize / 2, s / (Math.Max(fontSize.X, fontSize.Y)), SpriteEffects.None, 1);
             sb.End();
             sb.Dispose();

@@ -90,7 +90,7 @@ namespace Explodimals
 
         public static Audio audio;
 
-        Vector2 explPos = new Vector2((float)565, (float)365);
+        Vector2 explPos = new Vector2(565, 365);
 
         Screen s;
 
@@ -224,7 +224,7 @@ namespace Explodimals
 
             s = new Screen(this.GraphicsDevice);
 
-            m = new MessageBox("Press Start", new Vector2((float)(scrW / 2), (float)(scrH - 100)));
+            m = new MessageBox("Press Start", new Vector2(scrW / 2, scrH - 100));
 
             if (Game1.straightIn == true)
             {
@@ -410,7 +410,7 @@ namespace Explodimals
                     if (menBut == true)
                     {
                         mode = 0;
-                        expl = new Explosion(new Vector2((float)565, (float)365), 48);
+                        expl = new Explosion(explPos, 48);
                         menBut = false;
                         audio.PlayExplosionSound(0);
                         audio.PlayMusic(-1);
@@ -423,7 +423,7 @@ namespace Explodimals
                         if (menBut == true)
                         {
                             mode = 0;
-                            expl = new Explosion(new Vector2((float)565, (float)365), 48);
+                            expl = new Explosion(explPos, 48);
                             menBut = false;
                             audio.PlayExplosionSound(0);
                             audio.PlayMusic(-1);
@@ -436,7 +436,7 @@ namespace Explodimals
                             if (menBut == true)
                             {
                                 mode = 0;
-                                expl = new Explosion(new Vector2((float)565, (float)365), 48);
+                                expl = new Explosion(explPos, 48);
                                 menBut = false;
                                 audio.PlayExplosionSound(0);
                                 audio.PlayMusic(-1);
@@ -449,7 +449,7 @@ namespace Explodimals
                                 if (menBut == true)
                                 {
                                     mode = 0;
-                                    expl = new Explosion(new Vector2((float)565, (float)365), 48);
+                                    expl = new Explosion(explPos, 48);
                                     menBut = false;
                                     audio.PlayExplosionSound(0);
                                     audio.PlayMusic(-1);
@@ -1058,7 +1058,7 @@ namespace Explodimals
 
             if (r3d.mode < 2)
             {
-                bgOffset += (float)2;
+                bgOffset += 2;
             }
             if (bgOffset > bg.Width)
             {
@@ -1097,7 +1097,7 @@ namespace Explodimals
                     {
                         s.Draw(r3d, Game1.dot);
                     }
-                    r3d.AddTex(logo, -10, new Vector2((scrW - logo.Width)/2, (float)150));
+                    r3d.AddTex(logo, -10, new Vector2((scrW - logo.Width)/2, 150));
                     if (expl.step < 60)
                     {
                         expl.Draw(r3d, ObjectHandler.expTex, ObjectHandler.smkTex);
@@ -1120,7 +1120,7 @@ namespace Explodimals
                     else if (mode == 1)
                     {
                         s.Draw(r3d, Game1.dot);
-                        r3d.AddTex(logo, -10, new Vector2((scrW - logo.Width) / 2, (float)150));
+                        r3d.AddTex(logo, -10, new Vector2((scrW - logo.Width) / 2, 150));
                         
                         firstLoad = false;
                         m.text = "Press Start";
@@ -1148,13 +1148,13 @@ namespace Explodimals
                     float a = 0;
                     if (mode < -120)
                     {
-                        a = (float)(240 + mode) / (float)120;
+                        a = (float)(240 + mode) / 120;
                     }
                     else
                     {
-                        a = -(float)mode / (float)120;
+                        a = -(float)mode / 120;
                     }
-                    r3d.AddTex(splash2, 0, new Vector2(scrW / 2, scrH / 2), 0.5f, Color.White, a, 0, new Vector2((float)(splash2.Width / 2), (float)(splash2.Height / 2)));
+                    r3d.AddTex(splash2, 0, new Vector2(scrW / 2, scrH / 2), 0.5f, Color.White, a, 0, new Vector2(splash2.Width / 2, splash2.Height / 2));
 
                     a = 0;
                     if (mode < -210)
@@ -1163,7 +1163,7 @@ namespace Explodimals
                     }
                     else if (mode < -120)
                     {
-                        a = (float)(210 + mode) / (float)90;
+                        a = (float)(210 + mode) / 90;
                     }
                     else if (mode < -30)
                     {
@@ -1171,14 +1171,14 @@ namespace Explodimals
                     }
                     else
                     {
-                        a = -(float)mode / (float)30;
+                        a = -(float)mode / 30;
                     }
 
-                    r3d.AddTex(splash, 0, new Vector2(scrW / 2, scrH / 2), 0.5f, Color.White, a, 0, new Vector2((float)(splash.Width / 2), (float)(splash.Height / 2)));
+                    r3d.AddTex(splash, 0, new Vector2(scrW / 2, scrH / 2), 0.5f, Color.White, a, 0, new Vector2(splash.Width / 2, splash.Height / 2));
 
                     if (mode == 0)
                     {
-                        expl = new Explosion(new Vector2((float)565, (float)365), 48);
+                        expl = new Explosion(explPos, 48);
                         audio.PlayExplosionSound(0);
                     }
                 }

@@ -1777,7 +1777,7 @@ namespace Explodimals
                             float pan = ((o.pos.X - scroll.X) / Game1.scrW - 0.5f) * 2;
                             Game1.audio.PlayAnimalSound(((Thing)o).animal, pan);
                             b.tex = bomb;
-                            obj = AddObject(obj, (GameObject)b);
+                            obj = AddObject(obj, b);
 
                             ((Thing)o).firing = -2;
                         }
@@ -2312,7 +2312,7 @@ namespace Explodimals
                     ((Thing)obj[2][0]).face.mouthType = 10;
                     b.tex = bombn;
                     b.nuclear = true;
-                    obj = AddObject(obj, (GameObject)b);
+                    obj = AddObject(obj, b);
                     bombsUsed = float.PositiveInfinity;
                 }
                 if (input.RT.pressed > 0.5)
@@ -2356,7 +2356,7 @@ namespace Explodimals
 
                     ((Thing)obj[2][0]).face.mouthType = 10;
                     b.tex = bomb;
-                    obj = AddObject(obj, (GameObject)b);
+                    obj = AddObject(obj, b);
                     bombsUsed ++;
                 }
                 if (input.LT.pressed > 0.5 && settingsUnlocked >= 3)
@@ -2380,7 +2380,7 @@ namespace Explodimals
 
                     ((Thing)obj[2][0]).face.mouthType = 10;
                     b.tex = bombm1;
-                    obj = AddObject(obj, (GameObject)b);
+                    obj = AddObject(obj, b);
                     bombsUsed++;
                     if (obj[1].Length > 16)
                     {
@@ -2822,12 +2822,12 @@ namespace Explodimals
             {
                 if (unlockedManual == 2)
                 {
-                    r.AddTex(winManual, 0, new Vector2(0, 0), 1f, Color.White, (float)won / (float)winFade, 0, new Vector2(0, 0));
+                    r.AddTex(winManual, 0, new Vector2(0, 0), 1f, Color.White, won / winFade, 0, new Vector2(0, 0));
                     r.AddTex(level.things[0].face.bigface, 0, new Vector2(262, 522), 0.5f, Color.White, won / winFade, 3.9f, new Vector2(level.things[0].face.bigface.Width / 2, level.things[0].face.bigface.Height / 2));
                 }
                 else if (unlockedNuclear == 2)
                 {
-                    r.AddTex(winNuclear, 0, new Vector2(0, 0), 1f, Color.White, (float)won / (float)winFade, 0, new Vector2(0, 0));
+                    r.AddTex(winNuclear, 0, new Vector2(0, 0), 1f, Color.White, won / winFade, 0, new Vector2(0, 0));
                     r.AddTex(level.things[0].face.bigface, 0, new Vector2(262, 522), 0.5f, Color.White, won / winFade, 3.9f, new Vector2(level.things[0].face.bigface.Width / 2, level.things[0].face.bigface.Height / 2));
                 }
                 else if (unlockedFaceParts > 0)
@@ -2842,7 +2842,7 @@ namespace Explodimals
                     {
                         blinktime = 0;
                     }
-                    r.AddTex(winFace, 0, new Vector2(0, 0), 1f, Color.White, (float)won / (float)winFade, 0, new Vector2(0, 0));
+                    r.AddTex(winFace, 0, new Vector2(0, 0), 1f, Color.White, won / winFade, 0, new Vector2(0, 0));
 
                     Texture2D hd = FaceDesigner.faces[unlockedFaceParts].tex;
                     r.AddTex(hd, 5, new Vector2(508, 219), 250f / hd.Width, Color.White, won / winFade, 0, new Vector2(hd.Width / 2, hd.Height / 2));
@@ -2875,7 +2875,7 @@ namespace Explodimals
                 else
                 {
 
-                    r.AddTex(win1, 0, new Vector2(0, 0), 1f, Color.White, (float)won / (float)winFade, 0, new Vector2(0, 0));
+                    r.AddTex(win1, 0, new Vector2(0, 0), 1f, Color.White, won / winFade, 0, new Vector2(0, 0));
                     r.AddTex(level.things[0].face.bigface, 0, new Vector2(427, 232), 0.5f, Color.White, won / winFade, faceRot, new Vector2(level.things[0].face.bigface.Width / 2, level.things[0].face.bigface.Height / 2));
                     faceRot += 0.02f;
 

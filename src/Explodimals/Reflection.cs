@@ -77,8 +77,8 @@ namespace Explodimals
 
 			Microsoft.Xna.Framework.Graphics.Texture2D burn = rt;
 
-			Game1.alpha.Parameters["MaskTexture"].SetValue((Texture)current);
-			Game1.alpha.Parameters["BurnTexture"].SetValue((Texture)burn);
+			Game1.alpha.Parameters["MaskTexture"].SetValue(current);
+			Game1.alpha.Parameters["BurnTexture"].SetValue(burn);
 
 			RenderTarget2D result = new RenderTarget2D(gd, Game1.scrW, Game1.scrH);
 			gd.SetRenderTarget(result);

@@ -28,7 +28,7 @@ namespace Explodimals
         float speed;
 
         static float size = 150f;
-        static int num = (int)(((float)Game1.scrW / size + 1f) * ((float)Game1.scrH / size + 1f));
+        static int num = (int)((Game1.scrW / size + 1f) * (Game1.scrH / size + 1f));
 
         public bool done;
 
@@ -44,20 +44,20 @@ namespace Explodimals
             speed2 = sp2;
 
 
-            int across = (int)((float)Game1.scrW / size + 1f);
+            int across = (int)(Game1.scrW / size + 1f);
             for (int j = 0; j < things.Length; j++)
             {
-                float xnum = (float)Game1.scrW / size;
-                float ynum = (float)Game1.scrH / size;
+                float xnum = Game1.scrW / size;
+                float ynum = Game1.scrH / size;
 
 
                 int line = j / across;
                 int col = j % across;
 
-                float x = col * ((float)Game1.scrW / xnum);
+                float x = col * (Game1.scrW / xnum);
                 if (line % 2 == 0)
                     x += size / 2;
-                float y = (float)Game1.scrH - line * size;
+                float y = Game1.scrH - line * size;
 
                 endPositions[j] = new Vector2(x, y);
                 things[j] = new Thing(size, new Vector2(x, -2 * size), g);
@@ -69,7 +69,7 @@ namespace Explodimals
                 things[j].animal = thingNum;
                 things[j].face = new Character(ObjectHandler.animals[thingNum]);
                 things[j].rot = (float)Game1.rnd.Next(0, 63) / 10;
-                things[j].size = (float)Game1.rnd.Next((int)(size * 7f), (int)(size * 15f)) / 10f;
+                things[j].size = Game1.rnd.Next((int)(size * 7f), (int)(size * 15f)) / 10f;
                 things[j].depth = Game1.rnd.Next(-40, 0);
 
 
@@ -83,20 +83,20 @@ namespace Explodimals
             currentlyMoving = 0;
             speed = sp;
             speed2 = sp2;
-            int across = (int)((float)Game1.scrW / size + 1f);
+            int across = (int)(Game1.scrW / size + 1f);
             int start = Game1.rnd.Next(things.Length);
             for (int j = 0; j < things.Length; j++)
             {
-                float xnum = (float)Game1.scrW / size;
-                float ynum = (float)Game1.scrH / size;
+                float xnum = Game1.scrW / size;
+                float ynum = Game1.scrH / size;
 
                 int line = j / across;
                 int col = j % across;
 
-                float x = col * ((float)Game1.scrW / xnum);
+                float x = col * (Game1.scrW / xnum);
                 if (line % 2 == 0)
                     x += size / 2;
-                float y = (float)Game1.scrH - line * size;
+                float y = Game1.scrH - line * size;
 
                 endPositions[j] = new Vector2(x, y);
                 things[j].pos = new Vector2(x, -2 * size);
