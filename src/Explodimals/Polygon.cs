@@ -1361,7 +1361,7 @@ namespace Explodimals
             int end = (int)(r2.Bottom * (tRight - tLeft) + r2.Right);
             if (end * 4 >= b.Length)
             {
-                end = (int)(b.Length - 1) / 4;
+                end = (b.Length - 1) / 4;
             }
 
             if (needsFinishing == 1)
@@ -1371,13 +1371,13 @@ namespace Explodimals
             else if (needsFinishing == 2)
             {
                 needsFinishing = 3;
-                start = (int)(start + (end - start) / 4);
+                start = start + (end - start) / 4;
                 end = (start + end) / 2;
             }
             else if (needsFinishing == 3)
             {
                 needsFinishing = 4;
-                end = (int)(end - (end - start) / 4);
+                end = end - (end - start) / 4;
                 start = (start + end) / 2;
             }
             else if (needsFinishing == 4)
@@ -1454,24 +1454,24 @@ namespace Explodimals
             int end = (int)(r.Bottom * (tRight - tLeft) + r.Right);
             if (end * 4 >= b.Length)
             {
-                end = (int)(b.Length - 1) / 4;
+                end = (b.Length - 1) / 4;
             }
 
             if (needsFinishing == 0)
             {
                 needsFinishing = 1;
-                end = (int)(start + (end - start) / 4);
+                end = start + (end - start) / 4;
             }
             else if (needsFinishing == 1)
             {
                 needsFinishing = 2;
-                start = (int)(start + (end - start) / 4);
+                start = start + (end - start) / 4;
                 end = (start + end) / 2;
             }
             else if (needsFinishing == 2)
             {
                 needsFinishing = 3;
-                end = (int)(end - (end - start) / 4);
+                end = end - (end - start) / 4;
                 start = (start + end) / 2;
             }
             else if (needsFinishing == 3)

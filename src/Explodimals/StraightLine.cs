@@ -369,10 +369,10 @@ namespace Explodimals
 
             for (float j = 0; j <= length; j += tl / 2)
             {
-                tl = (float)Game1.rnd.Next((int)(size / 2), (int)size + 1);
+                tl = Game1.rnd.Next((int)(size / 2), (int)size + 1);
 
                 byte b = (byte)Game1.rnd.Next(200, 256);
-                Color c = new Color((int)b, (int)b, (int)b);
+                Color c = new Color(b, b, b);
 
                 if (j > length - tl)
                 {
