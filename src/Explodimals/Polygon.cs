@@ -122,9 +122,8 @@ namespace Explodimals
             string[] separateLines;
             int tag;
 
-            string p = s;
             char[] charSeparators = new char[] { ';' };
-            separateLines = p.Split(charSeparators);
+            separateLines = s.Split(charSeparators);
             tag = int.Parse(separateLines[0]);
             if (tag < 0)
             {
@@ -225,8 +224,7 @@ namespace Explodimals
 
         public Polygon CopyPoly(Line[] lines)
         {
-            Line[] l = lines;
-            Polygon p = new Polygon(l, gd, material, false);
+            Polygon p = new Polygon(lines, gd, material, false);
             p.sharesTex = sharesTex;
             p.tRight = tRight;
             p.tLeft = tLeft;
@@ -384,18 +382,18 @@ namespace Explodimals
 
                 Line splitLine1 = new StraightLine(start1, end1);
                 int hits = 0;
-                bool okLeft = false;
+                bool blockedLeft = false;
                 foreach (Line s in lines)
                 {
                     if (s.GetType().Name == "StraightLine")
                     {
                         if (s.start.X == s.end.X && s.end.X == splitLine1.start.X)           // there is already a vertical line there so it won't work
                         {
-                            okLeft = true;
+                            blockedLeft = true;
                         }
                     }
                 }
-                if (!okLeft)
+                if (!blockedLeft)
                 {
                     foreach (Line s in lines)
                     {
@@ -438,18 +436,18 @@ namespace Explodimals
 
                 Line splitLine2 = new StraightLine(start2, end2);
                 hits = 0;
-                bool okRight = false;
+                bool blockedRight = false;
                 foreach (Line s in lines)
                 {
                     if (s.GetType().Name == "StraightLine")
                     {
                         if (s.start.X == s.end.X && s.end.X == splitLine2.start.X)           // there is already a vertical line there so it won't work
                         {
-                            okRight = true;
+                            blockedRight = true;
                         }
                     }
                 }
-                if (!okRight)
+                if (!blockedRight)
                 {
                     foreach (Line s in lines)
                     {
@@ -594,18 +592,18 @@ namespace Explodimals
 
                 Line splitLine1 = new StraightLine(start1, end1);
                 int hits = 0;
-                bool okTop = false;
+                bool blockedTop = false;
                 foreach (Line s in lines)
                 {
                     if (s.GetType().Name == "StraightLine")
                     {
                         if (s.start.Y == s.end.Y && s.end.Y == splitLine1.start.Y)           // there is already a horizontal line there so it won't work
                         {
-                            okTop = true;
+                            blockedTop = true;
                         }
                     }
                 }
-                if (!okTop)
+                if (!blockedTop)
                 {
                     foreach (Line s in lines)
                     {
@@ -648,18 +646,18 @@ namespace Explodimals
 
                 Line splitLine2 = new StraightLine(start2, end2);
                 hits = 0;
-                bool okBottom = false;
+                bool blockedBottom = false;
                 foreach (Line s in lines)
                 {
                     if (s.GetType().Name == "StraightLine")
                     {
                         if (s.start.Y == s.end.Y && s.end.Y == splitLine2.start.Y)           // there is already a horizontal line there so it won't work
                         {
-                            okBottom = true;
+                            blockedBottom = true;
                         }
                     }
                 }
-                if (!okBottom)
+                if (!blockedBottom)
                 {
                     foreach (Line s in lines)
                     {
@@ -1024,8 +1022,7 @@ namespace Explodimals
             gd.SetRenderTarget(null);
             t.Dispose();
 
-            Texture2D input2 = input;
-            return input2;
+            return input;
         }
 
         void AddBurn(Vector2 p, int radius, Texture2D t, float alph)
@@ -2071,8 +2068,7 @@ namespace Explodimals
 
         Texture2D CreateTexture()
         {
-            Texture2D t = DrawTex(gd, material.tex, Vector2.Zero);
-            return t;
+            return DrawTex(gd, material.tex, Vector2.Zero);
         }
         #endregion
     }

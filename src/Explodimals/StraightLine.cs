@@ -141,9 +141,7 @@ namespace Explodimals
         {
             if (l2.GetType().Name == "Arc")
             {
-                bool b;
-                b = l2.intersects(this);
-                return b;
+                return l2.intersects(this);
             }
 
             float d = (l2.end.Y - l2.start.Y) * (end.X - start.X) - (l2.end.X - l2.start.X) * (end.Y - start.Y);
