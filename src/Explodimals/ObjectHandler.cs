@@ -544,16 +544,16 @@ namespace Explodimals
                     nuclear = false;
                 }
             }
-            int locked = 0;
+            int starred = 0;
             for (int i = 0; i < levels.Length; i++)
             {
             if (levels[i].state == 3)
             {
-            locked++;
+            starred++;
             }
 
             }
-            faceUnlocked = 4+locked/2;
+            faceUnlocked = 4+starred/2;
         }
 
         public static T[] AddObject<T>(T[] A, T o)
@@ -564,9 +564,8 @@ namespace Explodimals
                 NewA[i] = A[i];
             }
             NewA[A.Length] = o;
-            A = NewA;
 
-            return A;
+            return NewA;
         }
 
         public static void AddObject(GameObject o)
@@ -912,7 +911,7 @@ namespace Explodimals
 
             int i;
             int j;
-            for (i = 0; i < 3; i++)
+            for (i = 0; i < numTypes; i++)
             {
                 for (j = 0; j < obj[i].Length; j++)
                 {
@@ -948,9 +947,6 @@ namespace Explodimals
                 }
             }
             firstFrame = true;
-            ContentManager content = FaceDesigner.content;
-            IServiceProvider serviceProvider = content.ServiceProvider;
-            string rootDirectory = content.RootDirectory;
             LoadInGameAssets(levels[levelIndex].setting);
 
             hasBeenNuked = false;
@@ -1175,22 +1171,21 @@ namespace Explodimals
                     tempPolys = AddObject(tempPolys, pol.Copy());
                 }
             }
-            int num1 = 0;
-            int num2 = 0;
+            int withGrass = 0;
+            int withoutGrass = 0;
             foreach (Polygon pol in tempPolys)
             {
                 pol.PrepareTex();
                 if (pol.material.name == "Soil")
                 {
                     pol.AddGrass(grass, tempPolys);
-                    if (
-                        pol.hasGrass)
+                    if (pol.hasGrass)
                     {
-                        num1++;
+                        withGrass++;
                     }
                     else
                     {
-                        num2++;
+                        withoutGrass++;
                     }
                 }
             }
@@ -1882,14 +1877,14 @@ namespace Explodimals
                 }
                 if (won == 1 && !credits)
                 {
-                    bool wasLocked;
+                    bool wasNew;
                     if (levels[levelIndex].state == 1)
                     {
-                        wasLocked = true;
+                        wasNew = true;
                     }
                     else
                     {
-                        wasLocked = false;
+                        wasNew = false;
                     }
                     showCredits = false;
                     if (levels[levelIndex].state == 1)
@@ -1922,7 +1917,7 @@ namespace Explodimals
                         }
                         if (levels[i].state == 0)
                         {
-                            if (wasLocked)
+                            if (wasNew)
                             {
                                 levels[i].state = 1;
                                 if (levels[i].setting > settingsUnlocked)
@@ -1958,18 +1953,18 @@ namespace Explodimals
                             }
                             nuclear = true;
                         }
-                        int fcoinc = 4 + (nukeLockCount / 2);
-                        if (fcoinc >= FaceDesigner.faces.Length)
+                        int newFaceUnlocked = 4 + (nukeLockCount / 2);
+                        if (newFaceUnlocked >= FaceDesigner.faces.Length)
                         {
-                            fcoinc = FaceDesigner.faces.Length-1;
+                            newFaceUnlocked = FaceDesigner.faces.Length-1;
                         }
-                        if (fcoinc > faceUnlocked)
+                        if (newFaceUnlocked > faceUnlocked)
                         {
                             newUnlocks = true;
-                            unlockedFaceParts = -1*fcoinc;
+                            unlockedFaceParts = -1*newFaceUnlocked;
                         }
 
-                        faceUnlocked = fcoinc;
+                        faceUnlocked = newFaceUnlocked;
 
                         LevelSelectLevel.SaveStatus(levels);
                     }
@@ -2153,10 +2148,10 @@ namespace Explodimals
                 {
                     obj[2][0].forcedAngle = 0;
 
-                    float terimit = (float)Math.PI / 2;
+                    float angleLimit = (float)Math.PI / 2;
                     if (Math.Abs(obj[2][0].jumpAngle.X) >= -obj[2][0].jumpAngle.Y)
                     {
-                        terimit /= 2;
+                        angleLimit /= 2;
                     }
                     if (input.lStick != Vector2.Zero && !firstFrame)
                     {
@@ -2812,7 +2807,7 @@ namespace Explodimals
 
                 if (flash > 0)
                 {
-                    r.AddTex(flashTex, 0, new Vector2(0, 0), new Vector2(1280, 720), Color.White, flash / 6f, 0, Vector2.Zero);
+                    r.AddTex(flashTex, 0, new Vector2(0, 0), new Vector2(Game1.scrW, Game1.scrH), Color.White, flash / 6f, 0, Vector2.Zero);
                     flash--;
                 }
             }
