@@ -34,7 +34,7 @@ namespace Explodimals
             int prevIncrease;
 
             bool allOnBoundary = false;
-            int resetCount = 0;
+            int lineIndex = 0;
             int resetIndices = 0;
 
             int verticesCounter = 0;
@@ -63,24 +63,24 @@ namespace Explodimals
 
                     prevIncrease = 0;
 
-                    if (resetCount >= p.lines.Length)
-                        resetCount -= p.lines.Length;
+                    if (lineIndex >= p.lines.Length)
+                        lineIndex -= p.lines.Length;
 
                     if (!doubleDip && !allOnBoundary && resetIndices == 0)
                     {
                         // need to reset p1 to outside the blow up radius.
-                        while ((p.lines[resetCount].start - pos).LengthSquared() <= explosionRadius * explosionRadius + 0.05f)
+                        while ((p.lines[lineIndex].start - pos).LengthSquared() <= explosionRadius * explosionRadius + 0.05f)
                         {
-                            resetCount++;
-                            if (p.lines[resetCount - 1].start == startPoint)
+                            lineIndex++;
+                            if (p.lines[lineIndex - 1].start == startPoint)
                             {
-                                if (resetCount >= p.lines.Length)
-                                    resetCount -= p.lines.Length;
-                                startPoint = p.lines[resetCount].start;
+                                if (lineIndex >= p.lines.Length)
+                                    lineIndex -= p.lines.Length;
+                                startPoint = p.lines[lineIndex].start;
                             }
 
-                            if (resetCount >= p.lines.Length)
-                                resetCount -= p.lines.Length;
+                            if (lineIndex >= p.lines.Length)
+                                lineIndex -= p.lines.Length;
                         }
                     }
                     int startIndex, stopIndex;
@@ -90,7 +90,7 @@ namespace Explodimals
 
                     for (int indexCount = os+1; indexCount < intersects.Length; indexCount++)
                     {
-                        if (intersects[indexCount].Z == resetCount)
+                        if (intersects[indexCount].Z == lineIndex)
                         {
                             if (!doubleDip && !allOnBoundary && resetIndices <= 1)
                             {
@@ -113,32 +113,32 @@ namespace Explodimals
                     {
                         if (lastLineInBlownUpPoly > 0)
                         {
-                            if (p.lines[resetCount].start !=
+                            if (p.lines[lineIndex].start !=
                                 newLine[lastLineInBlownUpPoly - 1].end)
                                         // doesnt meet end of last on our new poly
                             {
                                 // our new line has to start at that end.
-                                newLine[lastLineInBlownUpPoly] = p.lines[resetCount].StartAt(newLine[lastLineInBlownUpPoly - 1].end);
+                                newLine[lastLineInBlownUpPoly] = p.lines[lineIndex].StartAt(newLine[lastLineInBlownUpPoly - 1].end);
                             }
                             else
                             {
                                 // its already meeting the last poly.. just put it in..
-                                newLine[lastLineInBlownUpPoly] = p.lines[resetCount];
+                                newLine[lastLineInBlownUpPoly] = p.lines[lineIndex];
                             }
 
                         }
                         else
                         {
                             // itll start immedietly...
-                            newLine[lastLineInBlownUpPoly] = p.lines[resetCount];
+                            newLine[lastLineInBlownUpPoly] = p.lines[lineIndex];
                         }
 
-                        LineChecked[resetCount] = true;
+                        LineChecked[lineIndex] = true;
 
                         prevIncrease = 1;
 
                         // start from the next line for next poly.
-                        resetCount++;
+                        lineIndex++;
                     }
                     else
                     {
@@ -157,12 +157,12 @@ namespace Explodimals
 
                         if (lastLineInBlownUpPoly > 0)
                         {
-                            if (p.lines[resetCount].start !=
+                            if (p.lines[lineIndex].start !=
                                             newLine[lastLineInBlownUpPoly - 1].end)
                                 // doesnt meet end of last on our new poly
                             {
                                 // our new line has to start at that end.
-                                newLine[lastLineInBlownUpPoly] = p.lines[resetCount].StartStopAt(
+                                newLine[lastLineInBlownUpPoly] = p.lines[lineIndex].StartStopAt(
                                     newLine[lastLineInBlownUpPoly - 1].end,
                                     v3tov2(intersects[startIndex]));
                             }
@@ -170,16 +170,16 @@ namespace Explodimals
                             {
                                 // just needs to stop
                                 newLine[lastLineInBlownUpPoly] =
-                                    p.lines[resetCount].StopAt(v3tov2(intersects[startIndex]));
+                                    p.lines[lineIndex].StopAt(v3tov2(intersects[startIndex]));
                             }
                         }
                         else
                         {
                             // doesnt have to meet anything.
-                            newLine[lastLineInBlownUpPoly] = p.lines[resetCount].StopAt(v3tov2(intersects[startIndex]));
+                            newLine[lastLineInBlownUpPoly] = p.lines[lineIndex].StopAt(v3tov2(intersects[startIndex]));
                         }
 
-                        LineChecked[resetCount] = true;
+                        LineChecked[lineIndex] = true;
 
 
                         if (lastLineInBlownUpPoly + 2 <= totalLines)
@@ -191,14 +191,14 @@ namespace Explodimals
                             prevIncrease = 2;
                         }
 
-                        resetCount = (int)ordered[stopIndex].Z;
+                        lineIndex = (int)ordered[stopIndex].Z;
 
 
                         // need to decide whether all the rest are on the line....
 
                         for (int ck = 0; ck < intersects.Length; ck++)
                         {
-                            if (intersects[ck].Z == resetCount)
+                            if (intersects[ck].Z == lineIndex)
                                 resetIndices++;
                             if (intersects[ck] == ordered[stopIndex])
                                 break;
@@ -258,33 +258,33 @@ namespace Explodimals
                         if (cnt >= p.lines.Length)
                             cnt -= p.lines.Length;
 
-                        resetCount = 0;
+                        lineIndex = 0;
                         // find the next line to start with.
                         for (int indexCount = 0; indexCount < LineChecked.Length; indexCount++)
                         {
                             if (LineChecked[indexCount] == false)
                             {
-                                resetCount = indexCount;
+                                lineIndex = indexCount;
                                 break;
                             }
                         }
 
                         // find out whether its gonna be a double dip
 
-                        if ((p.lines[resetCount].start - pos).LengthSquared() <
+                        if ((p.lines[lineIndex].start - pos).LengthSquared() <
                             explosionRadius * explosionRadius)
                             
                             doubleDip = true;
 
-                        int check = resetCount - 1;
+                        int check = lineIndex - 1;
                         if (check < 0)
                             check = p.lines.Length - 1;
 
-                        if ((p.lines[resetCount].start - p.lines[check].end).LengthSquared() > 0.1)
+                        if ((p.lines[lineIndex].start - p.lines[check].end).LengthSquared() > 0.1)
 
                             allOnBoundary = true;
 
-                        startPoint = p.lines[resetCount].start;
+                        startPoint = p.lines[lineIndex].start;
                         newLine = new Line[p.lines.Length + intersects.Length];
                         os = 0;
 
@@ -294,9 +294,7 @@ namespace Explodimals
             else
             { // if the explosion radius is too big..
 
-                int resetInt = intersects.Length / 2;
-
-                numBlownUp = resetInt;
+                numBlownUp = intersects.Length / 2;
 
                 newBlowUp = new Polygon[numBlownUp];
 

@@ -1442,10 +1442,10 @@ namespace Explodimals
 
                             if (p == 0 && distsq < th[p].size * th[p].size * 4)
                             {
-                                float p1 = ((th[p].pos.X - ObjectHandler.scroll.X) / Game1.scrW - 0.5f) * 2;
+                                float pan = ((th[p].pos.X - ObjectHandler.scroll.X) / Game1.scrW - 0.5f) * 2;
                                 if (ObjectHandler.playerNoiseTime >= 50)
                                 {
-                                    Game1.audio.PlayAnimalSound(-1, p1);
+                                    Game1.audio.PlayAnimalSound(-1, pan);
                                     ObjectHandler.playerNoiseTime = 0;
                                 }
 

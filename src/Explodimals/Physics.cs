@@ -614,10 +614,10 @@ namespace Explodimals
         {
             Vector2 dist = g2.pos - g1.pos;
             float d = dist.Length();
-            float speed = (g1.radius + g2.radius - d);
-            Vector2 p1 = dist / (d / speed);
-            Vector2 p2 = -(dist / (d / speed)) * (g2.mass / (g2.mass + g1.mass));
-            Vector2 p3 = (dist / (d / speed)) * (g1.mass / (g2.mass + g1.mass));
+            float overlap = (g1.radius + g2.radius - d);
+            Vector2 p1 = dist / (d / overlap);
+            Vector2 p2 = -(dist / (d / overlap)) * (g2.mass / (g2.mass + g1.mass));
+            Vector2 p3 = (dist / (d / overlap)) * (g1.mass / (g2.mass + g1.mass));
             bool hit1 = false;
             bool hit2 = false;
 
@@ -821,23 +821,23 @@ namespace Explodimals
                     float vol = p1.Length() / (g1.size * 2);
                     if (vol > 1) { vol = 1; }
 
-                    float pitch = 0;
-                    float pan = 0;
+                    float vibL = 0;
+                    float vibR = 0;
                     if (p1.X >= 0)
                     {
-                        pitch = (p1.X / p1.Length()) * 0.5f + 0.5f;
-                        pan = 1 - pitch;
-                        pitch *= vol;
-                        pan *= vol;
+                        vibL = (p1.X / p1.Length()) * 0.5f + 0.5f;
+                        vibR = 1 - vibL;
+                        vibL *= vol;
+                        vibR *= vol;
                     }
                     else
                     {
-                        pan = (-p1.X / p1.Length()) * 0.5f + 0.5f;
-                        pitch = 1 - pan;
-                        pitch *= vol;
-                        pan *= vol;
+                        vibR = (-p1.X / p1.Length()) * 0.5f + 0.5f;
+                        vibL = 1 - vibR;
+                        vibL *= vol;
+                        vibR *= vol;
                     }
-                    g1.vibrate.AddVib(pitch, pan);
+                    g1.vibrate.AddVib(vibL, vibR);
                 }
 
                 g1.spChange += g1p;
