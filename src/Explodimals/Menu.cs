@@ -126,14 +126,14 @@ namespace Explodimals
         public const int Menu_MainMenuDemo = 2;
         public const int Menu_Game = 3;
         public const int Menu_3D = 4;
-        public const int Menu_DebugQuit = 5;
-        public const int Menu_RealQuit = 6;
-        public const int Menu_Edit = 7;
+        public const int Menu_Quit = 5;
+        public const int Menu_GameRetry = 6;
+        public const int Menu_GameQuit = 7;
         public const int Menu_LoseMenu = 8;
-        public const int Menu_PlayLevelSelect = 9;
+        public const int Menu_Game3D = 9;
         public const int Menu_WinMenu = 10;
         public const int Menu_Audio = 11;
-        public const int Menu_SelectSlot = 12;
+        public const int Menu_GameAudio = 12;
 
         public static Menu BuildMenu(int m)
         {
@@ -155,21 +155,21 @@ namespace Explodimals
                     return men3();
                 case Menu_3D:
                     return men4();
-                case Menu_DebugQuit:
+                case Menu_Quit:
                     return men5();
-                case Menu_RealQuit:
+                case Menu_GameRetry:
                     return men5();
-                case Menu_Edit:
+                case Menu_GameQuit:
                     return men5();
                 case Menu_LoseMenu:
                     return men8();
-                case Menu_PlayLevelSelect:
+                case Menu_Game3D:
                     return men4();
                 case Menu_WinMenu:
                     return men10();
                 case Menu_Audio:
                     return men11();
-                case Menu_SelectSlot:
+                case Menu_GameAudio:
                     return men11();
                 default:
                     string[] t = { };
