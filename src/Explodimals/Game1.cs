@@ -343,13 +343,13 @@ namespace Explodimals
                         mode = 1;
                         if (Guide.IsTrialMode)
                         {
-                            menu = MenuBuilder.BuildMenu(2);
+                            menu = MenuBuilder.BuildMenu(MenuBuilder.Menu_MainMenuDemo);
                         }
                         else
                         {
-                            menu = MenuBuilder.BuildMenu(1);
+                            menu = MenuBuilder.BuildMenu(MenuBuilder.Menu_MainMenu);
                         }
-                        currentMenu = 1;
+                        currentMenu = MenuBuilder.Menu_MainMenu;
                     }
                 }
             }
@@ -385,13 +385,13 @@ namespace Explodimals
                                     mode = 1;
                                     if (Guide.IsTrialMode)
                                     {
-                                        menu = MenuBuilder.BuildMenu(2);
+                                        menu = MenuBuilder.BuildMenu(MenuBuilder.Menu_MainMenuDemo);
                                     }
                                     else
                                     {
-                                        menu = MenuBuilder.BuildMenu(1);
+                                        menu = MenuBuilder.BuildMenu(MenuBuilder.Menu_MainMenu);
                                     }
-                                    currentMenu = 1;
+                                    currentMenu = MenuBuilder.Menu_MainMenu;
                                 }
                             }
                         }
@@ -480,13 +480,13 @@ namespace Explodimals
                         mode = 1;
                         if (Guide.IsTrialMode)
                         {
-                            menu = MenuBuilder.BuildMenu(2);
+                            menu = MenuBuilder.BuildMenu(MenuBuilder.Menu_MainMenuDemo);
                         }
                         else
                         {
-                            menu = MenuBuilder.BuildMenu(1);
+                            menu = MenuBuilder.BuildMenu(MenuBuilder.Menu_MainMenu);
                         }
-                        currentMenu = 1;
+                        currentMenu = MenuBuilder.Menu_MainMenu;
                     }
                     else
                     {
@@ -594,14 +594,14 @@ namespace Explodimals
                     {
                         menu.sliders[menu.selected].Update(input.lStick.X);
 
-                        if (currentMenu == 4 || currentMenu == 9)
+                        if (currentMenu == MenuBuilder.Menu_3D || currentMenu == MenuBuilder.Menu_Game3D)
                         {
                             if (r3d.separation != menu.sliders[menu.selected].GetValue())
                             {
                                 r3d.separation = menu.sliders[menu.selected].GetValue();
                             }
                         }
-                        else if (currentMenu == 11 || currentMenu == 12)
+                        else if (currentMenu == MenuBuilder.Menu_Audio || currentMenu == MenuBuilder.Menu_GameAudio)
                         {
                             if (menu.selected == 0)
                             {
@@ -712,7 +712,7 @@ namespace Explodimals
                                 audio.menuBack.Play(audio.soundVolume, 0, 0);
 
                                 audio.PlayMusic(-1);
-                                NewMenu(1);
+                                NewMenu(MenuBuilder.Menu_MainMenu);
                                 mode = 1;
                             }
                         }
@@ -723,7 +723,7 @@ namespace Explodimals
                             {
                                 running = false;
                                 mode = 3;
-                                NewMenu(3);
+                                NewMenu(MenuBuilder.Menu_Game);
                                 input.start.pressed = 0;
 
                                 ((Thing)ObjectHandler.obj[2][0]).vibrate.StopVib();
@@ -774,7 +774,7 @@ namespace Explodimals
                 audio.menuBack.Play(audio.soundVolume, 0, 0);
             }
 
-            if (currentMenu == 1 || currentMenu == 2)//Main
+            if (currentMenu == MenuBuilder.Menu_MainMenu || currentMenu == MenuBuilder.Menu_MainMenuDemo)//Main
             {
                 if (b == true)
                 {
@@ -789,20 +789,20 @@ namespace Explodimals
                     ////graphics
                     else if (menu.selected == 1)
                     {
-                        NewMenu(4);
+                        NewMenu(MenuBuilder.Menu_3D);
                         menu.sliders[4].SetOffset(r3d.separation);
                         menu.selected = r3d.mode;
                     }
                     else if (menu.selected == 2)
                     {
-                        NewMenu(11);
+                        NewMenu(MenuBuilder.Menu_Audio);
                         menu.sliders[0].SetOffset(audio.soundVolume);
                         menu.sliders[1].SetOffset(audio.musicVolume);
                     }
-                    ////Credits
+                    ////Quit
                     else if (menu.selected == 3)
                     {
-                        NewMenu(5);
+                        NewMenu(MenuBuilder.Menu_Quit);
                     }
                     else if (menu.selected == 4)
                     {
@@ -825,7 +825,7 @@ namespace Explodimals
                     s.Reset();
                 }
             }
-            else if (currentMenu == 3)//Pause
+            else if (currentMenu == MenuBuilder.Menu_Game)//Pause
             {
                 if (b == true)
                 {
@@ -836,23 +836,23 @@ namespace Explodimals
                     }
                     else if (menu.selected == 1)
                     {
-                        NewMenu(9);
+                        NewMenu(MenuBuilder.Menu_Game3D);
                         menu.sliders[4].SetOffset(r3d.separation);
                         menu.selected = r3d.mode;
                     }
                     else if (menu.selected == 2)
                     {
-                        NewMenu(12);
+                        NewMenu(MenuBuilder.Menu_GameAudio);
                         menu.sliders[0].SetOffset(audio.soundVolume);
                         menu.sliders[1].SetOffset(audio.musicVolume);
                     }
                     else if (menu.selected == 3)
                     {
-                        NewMenu(6);
+                        NewMenu(MenuBuilder.Menu_GameRetry);
                     }
                     else if (menu.selected == 4)
                     {
-                        NewMenu(7);
+                        NewMenu(MenuBuilder.Menu_GameQuit);
                     }
                 }
                 else
@@ -860,7 +860,7 @@ namespace Explodimals
                     Unpause();
                 }
             }
-            else if (currentMenu == 4 )//Graph
+            else if (currentMenu == MenuBuilder.Menu_3D )//Graph
             {
                 if (menu.selected < 4)
                 {
@@ -879,9 +879,9 @@ namespace Explodimals
                     r3d.separation = opt.seperation;
                 }
 
-                NewMenu(1);
+                NewMenu(MenuBuilder.Menu_MainMenu);
             }
-            else if (currentMenu == 5)//Credits
+            else if (currentMenu == MenuBuilder.Menu_Quit)//Quit
             {
                 if (menu.selected == 0)
                 {
@@ -890,9 +890,9 @@ namespace Explodimals
                         this.Exit();
                     }
                 }
-                NewMenu(1);
+                NewMenu(MenuBuilder.Menu_MainMenu);
             }
-            else if (currentMenu == 6)//RestartLev
+            else if (currentMenu == MenuBuilder.Menu_GameRetry)//RestartLev
             {
                 if (menu.selected == 0)
                 {
@@ -904,9 +904,9 @@ namespace Explodimals
                         return;
                     }
                 }
-                NewMenu(3);
+                NewMenu(MenuBuilder.Menu_Game);
             }
-            else if (currentMenu == 7)//SelectLev
+            else if (currentMenu == MenuBuilder.Menu_GameQuit)//SelectLev
             {
                 if (menu.selected == 0)
                 {
@@ -918,9 +918,9 @@ namespace Explodimals
                         return;
                     }
                 }
-                NewMenu(3);
+                NewMenu(MenuBuilder.Menu_Game);
             }
-            else if (currentMenu == 8)//Fail
+            else if (currentMenu == MenuBuilder.Menu_LoseMenu)//Fail
             {
                 if (menu.selected == 0)
                 {
@@ -934,12 +934,12 @@ namespace Explodimals
                 {
                     if (b)
                     {
-                        NewMenu(1);
+                        NewMenu(MenuBuilder.Menu_MainMenu);
                         mode = 1;
                     }
                 }
             }
-            else if (currentMenu == 9)//Graph 2
+            else if (currentMenu == MenuBuilder.Menu_Game3D)//Graph 2
             {
                 if (menu.selected < 4)
                 {
@@ -958,9 +958,9 @@ namespace Explodimals
                     r3d.separation = opt.seperation;
                 }
 
-                NewMenu(3);
+                NewMenu(MenuBuilder.Menu_Game);
             }
-            else if (currentMenu == 10)//Win
+            else if (currentMenu == MenuBuilder.Menu_WinMenu)//Win
             {
                 if (menu.selected == 0)
                 {
@@ -982,12 +982,12 @@ namespace Explodimals
                 {
                     if (b)
                     {
-                        NewMenu(1);
+                        NewMenu(MenuBuilder.Menu_MainMenu);
                         mode = 1;
                     }
                 }
             }
-            else if (currentMenu == 11)//Vol
+            else if (currentMenu == MenuBuilder.Menu_Audio)//Vol
             {
                 if (b == true)
                 {
@@ -999,9 +999,9 @@ namespace Explodimals
                     audio.VolumeChange(opt.musVol, opt.soundVol);
                 }
 
-                NewMenu(1);
+                NewMenu(MenuBuilder.Menu_MainMenu);
             }
-            else if (currentMenu == 12)//Vol 2
+            else if (currentMenu == MenuBuilder.Menu_GameAudio)//Vol 2
             {
                 if (b == true)
                 {
@@ -1013,17 +1013,17 @@ namespace Explodimals
                     audio.VolumeChange(opt.musVol, opt.soundVol);
                 }
 
-                NewMenu(3);
+                NewMenu(MenuBuilder.Menu_Game);
             }
         }
         private void NewMenu(int i)
         {
-            if (i == 1 && Guide.IsTrialMode)
+            if (i == MenuBuilder.Menu_MainMenu && Guide.IsTrialMode)
             {
-                i = 2;
+                i = MenuBuilder.Menu_MainMenuDemo;
             }
 
-            if (i == 1 || i == 2)
+            if (i == MenuBuilder.Menu_MainMenu || i == MenuBuilder.Menu_MainMenuDemo)
             {
                 s.Reset();
             }
@@ -1034,12 +1034,12 @@ namespace Explodimals
         public void Win()
         {
             running = false;
-            NewMenu(10);
+            NewMenu(MenuBuilder.Menu_WinMenu);
         }
         private void Lose()
         {
             running = false;
-            NewMenu(8);
+            NewMenu(MenuBuilder.Menu_LoseMenu);
         }
 
         /// <summary>
