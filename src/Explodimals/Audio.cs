@@ -236,7 +236,7 @@ namespace Explodimals
             {
                 pan = capNum(pan, 1);
 
-                explosion[Game1.rnd.Next(4)].Play(soundVolume * vol, 0, pan);
+                explosion[Game1.rnd.Next(explosion.Length)].Play(soundVolume * vol, 0, pan);
                 time = 0;
             }
         }

@@ -138,9 +138,9 @@ namespace Explodimals
             hat = RandomFromRange(max);
             extra = RandomFromRange(max);
             byte red = (byte)r.Next(255);
-            byte green = (byte)r.Next(255);
             byte blue = (byte)r.Next(255);
-            col = new Color(red, blue, green);
+            byte green = (byte)r.Next(255);
+            col = new Color(red, green, blue);
 
         }
 
@@ -158,8 +158,7 @@ namespace Explodimals
             sb.End();
             sb.Dispose();
             gd.SetRenderTarget(null);
-            Texture2D f = rt;
-            return f;
+            return rt;
         }
 
         public Texture2D MakeFace(GraphicsDevice gd)
@@ -258,7 +257,7 @@ namespace Explodimals
             f.Close();
         }
 
-        //Write this faceket to file!
+        //Write this face to file!
         public void ToFile()
         {
             //open the face file

@@ -48,8 +48,7 @@ namespace Explodimals
             gd.Clear(Color.Transparent);
             SpriteBatch sb = new SpriteBatch(gd);
             sb.Begin();
-            Color cc;
-            cc = new Color();
+            Color cc = new Color();
             cc.R = (byte)Game1.rnd.Next(256);
             cc.G = (byte)Game1.rnd.Next(256);
             cc.B = (byte)Game1.rnd.Next(256);
@@ -71,8 +70,7 @@ namespace Explodimals
             sb.End();
             sb.Dispose();
             gd.SetRenderTarget(null);
-            Texture2D txx = rt;
-            return txx;
+            return rt;
         }
     }
 }

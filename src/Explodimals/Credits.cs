@@ -57,8 +57,8 @@ namespace Explodimals
             level.size.Y += 180;
             foreach (Credit cr in credits)
             {
-                Thing[] ast = cr.CreateThings(gd);
-                foreach (Thing t in ast)
+                Thing[] letters = cr.CreateThings(gd);
+                foreach (Thing t in letters)
                 {
                     t.pos.X += 200;
                     t.pos.Y += 50;
@@ -66,25 +66,25 @@ namespace Explodimals
                     level.things = ObjectHandler.AddObject<Thing>(level.things, t);
                 }
             }
-            float pointerA = 800;
-            float pointerB = pointerA + 80;
-            float top = 0;
-            float bottom = level.size.X;
+            float top = 800;
+            float bottom = top + 80;
+            float left = 0;
+            float right = level.size.X;
 
             Line[] lines = new Line[4];
-            lines[0] = new StraightLine(new Vector2(top, pointerA), new Vector2(bottom, pointerA));
-            lines[1] = new StraightLine(new Vector2(bottom, pointerA), new Vector2(bottom, pointerB));
-            lines[2] = new StraightLine(new Vector2(bottom, pointerB), new Vector2(top, pointerB));
-            lines[3] = new StraightLine(new Vector2(top, pointerB), new Vector2(top, pointerA));
+            lines[0] = new StraightLine(new Vector2(left, top), new Vector2(right, top));
+            lines[1] = new StraightLine(new Vector2(right, top), new Vector2(right, bottom));
+            lines[2] = new StraightLine(new Vector2(right, bottom), new Vector2(left, bottom));
+            lines[3] = new StraightLine(new Vector2(left, bottom), new Vector2(left, top));
             Polygon p = new Polygon(lines, gd, ObjectHandler.materials[2]);
             level.polys = ObjectHandler.AddObject<Polygon>(level.polys, p);
-            pointerA = pointerB;
-            pointerB = level.size.Y;
+            top = bottom;
+            bottom = level.size.Y;
             lines = new Line[4];
-            lines[0] = new StraightLine(new Vector2(top, pointerA), new Vector2(bottom, pointerA));
-            lines[1] = new StraightLine(new Vector2(bottom, pointerA), new Vector2(bottom, pointerB));
-            lines[2] = new StraightLine(new Vector2(bottom, pointerB), new Vector2(top, pointerB));
-            lines[3] = new StraightLine(new Vector2(top, pointerB), new Vector2(top, pointerA));
+            lines[0] = new StraightLine(new Vector2(left, top), new Vector2(right, top));
+            lines[1] = new StraightLine(new Vector2(right, top), new Vector2(right, bottom));
+            lines[2] = new StraightLine(new Vector2(right, bottom), new Vector2(left, bottom));
+            lines[3] = new StraightLine(new Vector2(left, bottom), new Vector2(left, top));
             p = new Polygon(lines, gd, ObjectHandler.materials[0]);
             level.polys = ObjectHandler.AddObject<Polygon>(level.polys, p);
         }

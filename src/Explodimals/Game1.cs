@@ -303,7 +303,7 @@ namespace Explodimals
                 }
             }
 
-            timeMultipleU += (float)gameTime.ElapsedGameTime.TotalMilliseconds / 16.666666f;
+            timeMultipleU += (float)gameTime.ElapsedGameTime.TotalMilliseconds / (1000f / 60);
             audio.update((float)gameTime.ElapsedGameTime.TotalMilliseconds);
 
             if (signingIn && Gamer.SignedInGamers[Game1.pi] != null)
@@ -1048,7 +1048,7 @@ namespace Explodimals
         /// <param name="gameTime">Provides a snapshot of timing values.</param>
         protected override void Draw(GameTime gameTime)
         {
-            timeMultipleD += (float)gameTime.ElapsedGameTime.TotalMilliseconds / 33.333332f;
+            timeMultipleD += (float)gameTime.ElapsedGameTime.TotalMilliseconds / (1000f / 30);
 
             GraphicsDevice.SetRenderTarget(null);
             GraphicsDevice.Clear(Color.Black);
