@@ -115,7 +115,7 @@ namespace Explodimals
             colour = new Slider[3];
             colour[0] = new Slider(0, 255);
             colour[0].col = Color.Red;
-            colour[1] = new Slider(0, 255); ;
+            colour[1] = new Slider(0, 255);
             colour[1].col = Color.Green;
             colour[2] = new Slider(0, 255);            
             colour[2].col = Color.Blue;
@@ -803,80 +803,80 @@ namespace Explodimals
              else
                  arrowY = Game1.scrH / 2;
 
-             bool max = true, min = true, up = true, down = true;
+             bool left = true, right = true, up = true, down = true;
              if (select == 0)
              {
                  up = false;
                  if (currentFace.face == 0)
-                     max = false;
+                     left = false;
                  if (currentFace.face == faces.Length - 1)
-                     min = false;
+                     right = false;
                  else if (currentFace.face + 1 > numUnlocked)
-                     min = false;
+                     right = false;
              }
              else if (select == 1)
              {
                  if (currentFace.mouth == 0)
-                     max = false;
+                     left = false;
                  if (currentFace.mouth == mouths.Length - 1)
-                     min = false;
+                     right = false;
                  else if (currentFace.mouth + 1 > numUnlocked)
-                     min = false;
+                     right = false;
              }
              else if (select == 2)
              {
                  if (currentFace.nose == 0)
-                     max = false;
+                     left = false;
                  if (currentFace.nose == noses.Length - 1)
-                     min = false;
+                     right = false;
                  else if (currentFace.nose + 1 > numUnlocked)
-                     min = false;
+                     right = false;
              }
              else if (select == 3)
              {
                  if (currentFace.eyes == 0)
-                     max = false;
+                     left = false;
                  if (currentFace.eyes == eyes.Length - 1)
-                     min = false;
+                     right = false;
                  else if (currentFace.eyes + 1 > numUnlocked)
-                     min = false;
+                     right = false;
              }
              else if (select == 4)
              {
                  if (currentFace.ears == 0)
-                     max = false;
+                     left = false;
                  if (currentFace.ears == ears.Length - 1)
-                     min = false;
+                     right = false;
                  else if (currentFace.ears + 1 > numUnlocked)
-                     min = false;
+                     right = false;
              }
              else if (select == 5)
              {
                  if (currentFace.hat == 0)
-                     max = false;
+                     left = false;
                  if (currentFace.hat == hats.Length - 1)
-                     min = false;
+                     right = false;
                  else if (currentFace.hat + 1 > numUnlocked)
-                     min = false;
+                     right = false;
              }
              else if (select == 6)
              {
                  if (currentFace.extra == 0)
-                     max = false;
+                     left = false;
                  if (currentFace.extra == extras.Length - 1)
-                     min = false;
+                     right = false;
                  else if (currentFace.extra + 1 > numUnlocked)
-                     min = false;
+                     right = false;
              }
              else if (select > 6)
              {
-                 max = false;
-                 min = false;
+                 left = false;
+                 right = false;
                  down = false;
              }
-             if (min)
+             if (right)
                  r.AddTex(arrow, 10, new Vector2(Game1.scrW / 2 + 150, arrowY), 0.5f, Color.White, 0.5f, (float)(Math.PI / 2), new Vector2(FaceDesigner.arrow.Width / 2, FaceDesigner.arrow.Height / 2));
-             if (max)
+             if (left)
                  r.AddTex(arrow, 10, new Vector2(Game1.scrW / 2 - 150, arrowY), 0.5f, Color.White, 0.5f, (float)(-Math.PI / 2), new Vector2(FaceDesigner.arrow.Width / 2, FaceDesigner.arrow.Height / 2));
 
              if (up)

@@ -78,7 +78,7 @@ namespace Explodimals
 
             try
             {
-                Stream stream = TitleContainer.OpenStream("level" + (l).ToString());
+                Stream stream = TitleContainer.OpenStream("level" + l.ToString());
                 StreamReader sr = new StreamReader(stream);
                 string s = sr.ReadLine();
                 if (s[0].Equals('"'))

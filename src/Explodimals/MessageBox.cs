@@ -63,13 +63,13 @@ namespace Explodimals
             Texture2D bg2 = Game1.menBg2;
             Texture2D bg3 = Game1.menBg3;
 
-            float x1 = this.bgScale2.Y;
-            float x2 = this.bgScale2.X;
-            Vector2 s1 = new Vector2(x1 / bg1.Height * 1, x1 / bg1.Height);
-            Vector2 s2 = new Vector2(x2 / bg2.Width * 1, x1 / bg2.Height);
-            Vector2 p1 = pos - new Vector2(x2 / 2, 0);
+            float sY = bgScale2.Y;
+            float sX = bgScale2.X;
+            Vector2 s1 = new Vector2(sY / bg1.Height, sY / bg1.Height);
+            Vector2 s2 = new Vector2(sX / bg2.Width, sY / bg2.Height);
+            Vector2 p1 = pos - new Vector2(sX / 2, 0);
             Vector2 p2 = pos;
-            Vector2 p3 = pos + new Vector2(x2 / 2, 0);
+            Vector2 p3 = pos + new Vector2(sX / 2, 0);
 
             r.AddTex(bg1, 10, p1, s1, Color.White, 1, 0, new Vector2(bg1.Width, bg1.Height / 2), false);
             r.AddTex(bg2, 10, p2, s2, Color.White, 1, 0, new Vector2(bg2.Width / 2, bg2.Height / 2), false);

@@ -75,7 +75,7 @@ namespace Explodimals
 			gd.SetRenderTarget(null);
 
 
-			Microsoft.Xna.Framework.Graphics.Texture2D burn = rt;
+			Texture2D burn = rt;
 
 			Game1.alpha.Parameters["MaskTexture"].SetValue(current);
 			Game1.alpha.Parameters["BurnTexture"].SetValue(burn);
@@ -86,7 +86,7 @@ namespace Explodimals
 			gd.Clear(Color.Transparent);
 
 			s = new SpriteBatch(gd);
-			s.Begin(Microsoft.Xna.Framework.Graphics.SpriteSortMode.BackToFront, Microsoft.Xna.Framework.Graphics.BlendState.AlphaBlend, null, null, null, Game1.alpha);
+			s.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, null, null, null, Game1.alpha);
 
 		s.Draw(refl, Vector2.Zero, Color.White);
 

@@ -102,12 +102,10 @@ namespace Explodimals
 
         public Thing(string s, GraphicsDevice g)
         {
-            string info = s;
             string[] splitstring;
 
-            splitstring = info.Split(',');
-            int face = int.Parse(splitstring[0]);
-            animal = face;
+            splitstring = s.Split(',');
+            animal = int.Parse(splitstring[0]);
 
             Initialise(ObjectHandler.materials[standardMat]);
 
@@ -364,7 +362,7 @@ namespace Explodimals
                 }
                 else
                 {
-                    float a = a = fixtureA.Body.LinearVelocity.LengthSquared() * 0.001f;
+                    float a = fixtureA.Body.LinearVelocity.LengthSquared() * 0.001f;
                     if(isPlayer)
                     Game1.audio.keepRolling(a, hitPan);
                 }
@@ -576,11 +574,11 @@ namespace Explodimals
                     }
                     while (targetRot - body.Rotation > Math.PI)
                     {
-                        targetRot -= 6.28318548f;
+                        targetRot -= MathHelper.TwoPi;
                     }
                     while (targetRot - body.Rotation < -Math.PI)
                     {
-                        targetRot += 6.28318548f;
+                        targetRot += MathHelper.TwoPi;
                     }
                     body.AngularVelocity *= 0.9f;
                     if (Math.Abs(body.Rotation - targetRot) < rotationSpeed)
@@ -787,16 +785,15 @@ namespace Explodimals
                                         Vector2 d = c; d.Normalize();
                                         if (t.inny) d *= (c.Length() + radius - t.radius);
                                         else d *= (radius - (c.Length() - t.radius));
-                                        Vector2 f = d;
                                         {
                                             if (!t.collisionBlocked(pos, pos + d, p.lines))
                                             {
                                                 if (type == 1)
                                                 {
-                                                    if (t.inny) normalMove -= f;
-                                                    else normalMove += f;
+                                                    if (t.inny) normalMove -= d;
+                                                    else normalMove += d;
                                                 }
-                                                else normalMove += f;
+                                                else normalMove += d;
                                                 count++;
                                                 if (Vector2.Dot(speed, direction) < 0) impact += direction;
 

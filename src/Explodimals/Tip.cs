@@ -83,7 +83,7 @@ namespace Explodimals
                         pos.X -= bgScale.X * scale * 0.5f;
                     }
                 }
-                bgScale.Y += (+60);
+                bgScale.Y += 60;
                 if (corner.Y == 1)
                 {
                     pos.Y -= 30 * scale;
