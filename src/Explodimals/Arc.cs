@@ -368,7 +368,7 @@ namespace Explodimals
             }
             return Math.Max(start.Y, end.Y);
         }
-        private float getAngle(Vector2 v)
+        private float percentAlong(Vector2 v)
         {
             Vector2 a = start - centre;
             Vector2 b = end - centre;
@@ -446,11 +446,11 @@ namespace Explodimals
                 toReturn[0] = res1;
                 return toReturn;
             }
-            float angleRes1 = getAngle(res1);
-            float angleRes2 = getAngle(res2);
-            if (angleRes1 == -1)
+            float percentRes1 = percentAlong(res1);
+            float percentRes2 = percentAlong(res2);
+            if (percentRes1 == -1)
             {
-                if (angleRes2 == -1)
+                if (percentRes2 == -1)
                 {
                     return new Vector2[0];
                 }
@@ -461,13 +461,13 @@ namespace Explodimals
                     return toReturn;
                 }
             }
-            else if (angleRes2 == -1)
+            else if (percentRes2 == -1)
             {
                 Vector2[] toReturn = new Vector2[1];
                 toReturn[0] = res1;
                 return toReturn;
             }
-            if (angleRes1 < angleRes2)
+            if (percentRes1 < percentRes2)
             {
                 Vector2[] toReturn = new Vector2[2];
                 toReturn[0] = res1;
@@ -539,7 +539,7 @@ namespace Explodimals
 
         public override float intersectPoint(Line l2)
         {
-            float angle = -1;
+            float percent = -1;
             if (l2.GetType().Name == "Arc")
             {
                 
@@ -561,11 +561,11 @@ namespace Explodimals
                     ret[1].Y = p2.Y + h * (((Arc)l2).centre.X - centre.X) / baseConnect.Length();
                     if ((((Arc)l2).withinArc(ret[0])))
                     {
-                        angle = getAngle(ret[0]);
+                        percent = percentAlong(ret[0]);
                     }
-                    if (angle == -1 && (((Arc)l2).withinArc(ret[1])))
+                    if (percent == -1 && (((Arc)l2).withinArc(ret[1])))
                     {
-                        angle = getAngle(ret[1]);
+                        percent = percentAlong(ret[1]);
                     }
                 }
             }
@@ -581,16 +581,16 @@ namespace Explodimals
                         Vector2 two = centre + new Vector2(hat, thingYoullSqrt);
                         if (one.X > l2.start.X && withinArc(one))
                         {
-                            angle = getAngle(one);
+                            percent = percentAlong(one);
                         }
                         if (two.X < l2.end.X && two.X > l2.start.X && withinArc(two))
                         {
-                            angle = getAngle(two);
+                            percent = percentAlong(two);
                         }
                     }
                 }
             }
-            return angle;
+            return percent;
         }
         public override string ToString()
         {
