@@ -20,9 +20,16 @@ namespace Explodimals.Tests
             Play.Frames(game, 10);
             Assert.InRange(Play.Player.pos.Y - rest.Y, -1, 1);
 
-            Play.Hold(game, Keys.Right, 30);
-            Assert.True(Play.Player.pos.X > rest.X + 48);
-            Assert.InRange(Play.Player.pos.Y, 600 - 48 - 60, 600 - 48 + 1);
+            // frames have no fixed length, so Right is held only until the player has rolled
+            // past rest.X + 48, and not into the pig and the level's edge beyond it
+            Play.HeldKeys.Add(Keys.Right);
+            for (int i = 0; i < 30 && Play.Player.pos.X <= rest.X + 48; i++)
+                Play.Frames(game, 1);
+            Vector2 rolled = Play.Player.pos;
+            Play.HeldKeys.Remove(Keys.Right);
+            Play.Frames(game, 2);
+            Assert.True(rolled.X > rest.X + 48);
+            Assert.InRange(rolled.Y, 600 - 48 - 60, 600 - 48 + 1);
         }
 
         static Polygon Box(Game1 game, float left, float top, float right, float bottom)
